@@ -1,0 +1,7 @@
+namespace GloryToRome.Console;
+
+/// <summary>Player chose Leave from the lobby screen.</summary>
+public sealed record Left : LobbyOutcome;
+
+/// <summary>The connection failed.</summary>
+public sealed record ConnectionFailed : LobbyOutcome;

@@ -1,0 +1,14 @@
+namespace GloryToRome.Engine.Models.BuildingPowers;
+
+public class CranePower : GloryToRome.Engine.Models.IBuildingPower
+{
+    public CardName Building => CardName.Crane;
+
+    /// <summary>
+    /// Returning true enables the named option for the player.
+    /// </summary>
+    public bool AllowsAnyCardForArchitect(PlayerState player)
+    {
+        return true;
+    }
+}

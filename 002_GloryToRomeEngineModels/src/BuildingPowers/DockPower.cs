@@ -1,0 +1,14 @@
+namespace GloryToRome.Engine.Models.BuildingPowers;
+
+public class DockPower : GloryToRome.Engine.Models.IBuildingPower
+{
+    public CardName Building => CardName.Dock;
+
+    /// <summary>
+    /// Returning true enables the named option for the player.
+    /// </summary>
+    public bool AllowsLaborerHandStockpile(PlayerState player)
+    {
+        return true;
+    }
+}

@@ -1,0 +1,11 @@
+namespace GloryToRome.Engine.Protocol;
+
+/// <summary>
+/// Result of a request to create a game room.
+/// </summary>
+public enum CreateRoomOutcome
+{
+    Created,
+    VersionMismatch,
+    ServerFull,
+}

@@ -1,0 +1,10 @@
+namespace GloryToRome.Engine.Models;
+
+/// <summary>
+/// A leader's choice between thinking and leading a role.
+/// </summary>
+public enum LeaderChoice
+{
+    Think,
+    Lead,
+}
