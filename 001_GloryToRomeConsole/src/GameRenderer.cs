@@ -186,8 +186,8 @@ public static class GameRenderer
         var phaseTag = view.Phase switch
         {
             TurnPhase.LeaderDecision => " " + ConsoleColour.Dash + " Leader Decision",
-            TurnPhase.FollowOrThink  => " " + ConsoleColour.Dash + " Follow or Think",
-            TurnPhase.Action         => view.LedRole is { } role
+            TurnPhase.FollowPhase    => " " + ConsoleColour.Dash + " Follow or Think",
+            TurnPhase.ActionPhase    => view.LedRole is { } role
                 ? $" {ConsoleColour.Dash} {role} Action" : " " + ConsoleColour.Dash + " Action Phase",
             _ => ""
         };

@@ -215,7 +215,7 @@ public static class GameResultRenderer
     {
         GameEndReason.DeckExhausted => "Deck Exhausted",
         GameEndReason.SitesExhausted => "Sites Exhausted",
-        GameEndReason.CatacombFoundation => "Catacomb",
+        GameEndReason.Catacomb => "Catacomb",
         GameEndReason.ForumRomanum => "Forum Romanum",
         GameEndReason.Surrender => "Surrender",
         _ => reason.ToString(),

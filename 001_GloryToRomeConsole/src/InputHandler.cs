@@ -1,3 +1,5 @@
+using GloryToRome.Engine.Models;
+
 namespace GloryToRome.Console;
 
 /// <summary>
@@ -5,7 +7,7 @@ namespace GloryToRome.Console;
 /// present choices as numbered menus.
 /// Shows a help menu if '?' is pressed at any point
 /// </summary>
-public class InputHandler
+public class InputHandler : IPlayerInputChannel
 {
     private readonly TextReader _in;
     private readonly TextWriter _out;
@@ -337,6 +339,16 @@ public class InputHandler
         // The line read is discarded; any text typed before Enter is ignored.
         _in.ReadLine();
     }
+
+    /// <summary>
+    /// Joins help to the game being played: '?' at any menu opens the help reference for it.
+    /// </summary>
+    public void SetCurrentGame(GameState game) => HelpAction = () => HelpReference.ShowHelp(_in, _out, game);
+
+    public void Notice(string message) => _out.WriteLine(message);
+
+    public void RefreshView(GameState game, PlayerState player, TurnPhase phase) =>
+        new ScreenManager(_out, _in).ShowPlayerView(game, player, phase);
 
     private void PrintMenu<T>(string prompt, List<(string label, T value)> options)
     {

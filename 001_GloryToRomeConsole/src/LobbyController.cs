@@ -113,7 +113,7 @@ public sealed class LobbyController
                     break;
 
                 case LobbyRejoinedEvent { Result: var result }:
-                    if (result.Outcome == RejoinOutcome.Ok)
+                    if (result.Outcome == RejoinOutcome.Rejoined)
                     {
                         _out.WriteLine("    Reconnected.");
                     }
@@ -158,14 +158,14 @@ public sealed class LobbyController
 
     private void TryStart()
     {
-        // A non-host asking to start is ignored silently; the server would also answer NotHost.
+        // A non-host asking to start is ignored silently; the server would also answer NotCreator.
         if (!YouAreCreator)
         {
             return;
         }
 
         // This is only a local check for the minimum; the server decides the upper limit and
-        // reports BadPlayerCount.
+        // reports NotEnoughPlayers.
         if (_lobby.Seats.Count < 2)
         {
             _out.WriteLine(
@@ -176,7 +176,7 @@ public sealed class LobbyController
         // The call is waited on synchronously, which blocks the event loop until the server
         // replies.
         var result = _connection.StartGameAsync().GetAwaiter().GetResult();
-        if (result.Outcome != StartGameOutcome.Ok)
+        if (result.Outcome != StartGameOutcome.Started)
         {
             _out.WriteLine("    Cannot start: " + StartMessage(result.Outcome));
         }
@@ -184,8 +184,8 @@ public sealed class LobbyController
 
     private static string StartMessage(StartGameOutcome outcome) => outcome switch
     {
-        StartGameOutcome.NotHost => "only the host can start a game.",
-        StartGameOutcome.BadPlayerCount => "need between 2 and 5 players.",
+        StartGameOutcome.NotCreator => "only the host can start a game.",
+        StartGameOutcome.NotEnoughPlayers => "need between 2 and 5 players.",
         StartGameOutcome.AlreadyStarted => "the game has already started.",
         _ => outcome.ToString()
     };

@@ -1,3 +1,5 @@
+using GloryToRome.Engine.Protocol;
+
 namespace GloryToRome.Console;
 
 /// <summary>Player chose Leave from the lobby screen.</summary>
@@ -5,3 +7,6 @@ public sealed record Left : LobbyOutcome;
 
 /// <summary>The connection failed.</summary>
 public sealed record ConnectionFailed : LobbyOutcome;
+
+/// <summary>The server closed the room.</summary>
+public sealed record RoomClosed(RoomCloseReason Reason) : LobbyOutcome;

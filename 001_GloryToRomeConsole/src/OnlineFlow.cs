@@ -281,7 +281,7 @@ namespace GloryToRome.Console
             switch (outcome)
             {
                 case CreateRoomOutcome.VersionMismatch:    return "the client is out of date for this server.";
-                case CreateRoomOutcome.TooManyRooms:       return "the server is full; try again later.";
+                case CreateRoomOutcome.ServerFull:         return "the server is full; try again later.";
                 // Outcomes without their own text fall back to the enum name, so new values still
                 // produce a message.
                 default:                                   return outcome.ToString();
@@ -292,9 +292,9 @@ namespace GloryToRome.Console
         {
             switch (outcome)
             {
-                case JoinRoomOutcome.RoomNotFound:    return "no open room has that code.";
+                case JoinRoomOutcome.UnknownCode:     return "no open room has that code.";
                 case JoinRoomOutcome.RoomFull:        return "that room is full.";
-                case JoinRoomOutcome.GameAlreadyStarted: return "that game has already started.";
+                case JoinRoomOutcome.GameInProgress: return "that game has already started.";
                 case JoinRoomOutcome.VersionMismatch: return "the client is out of date for this server.";
                 case JoinRoomOutcome.RateLimited:     return "too many attempts; wait a moment and try again.";
                 default:                              return outcome.ToString();

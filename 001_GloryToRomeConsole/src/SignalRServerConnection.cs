@@ -1,5 +1,6 @@
 using GloryToRome.Engine.Protocol;
 using Microsoft.AspNetCore.SignalR.Client;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace GloryToRome.Console;
 
@@ -58,7 +59,7 @@ public sealed class SignalRServerConnection : IServerConnection
 			{
 				// With no saved token, subscribers are told the rejoin is invalid without calling
 				// the server.
-				result = new RejoinResult(RejoinOutcome.Invalid, null, null);
+				result = new RejoinResult(RejoinOutcome.UnknownToken, null, null);
 			}
 			else
 			{

@@ -1,4 +1,3 @@
-using GloryToRome.Engine.Enums;
 
 namespace GloryToRome.Engine.Models;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using GloryToRome.Engine.Models.Types;
 
 namespace GloryToRome.Engine.Models;
 
@@ -1167,11 +1166,11 @@ public class EngineGameInput : IGameInput
     }
 
     /// <summary>
-    /// The official version, or a power that lowers the count, needs 2 matching cards for a
+    /// The Republic version, or a power that lowers the count, needs 2 matching cards for a
     /// Petition. Otherwise 3 are needed.
     /// </summary>
     private static int PetitionCount(GameState game, PlayerState player) =>
-        game.Version == GameVersion.Official || game.Powers.AllowsReducedPetitionCount(player) ? 2 : 3;
+        game.Version == GameVersion.Republic || game.Powers.AllowsReducedPetitionCount(player) ? 2 : 3;
 
     private static List<(Role Role, List<Card> Cards)> PetitionGroups(List<Card> hand, int required, Role? filterRole = null) =>
         hand.Where(c => !c.IsJack)
@@ -1407,7 +1406,7 @@ public class EngineGameInput : IGameInput
     private static int EffectiveRemaining(GameState game, PlayerState player, int? actionBudget)
     {
         if (actionBudget.HasValue) return actionBudget.Value;
-        return game.CurrentActionQueue?.FirstOrDefault(q => q.Idx == player.PlayerIndex).Remaining ?? 1;
+        return game.CurrentActionQueue?.FirstOrDefault(q => q.PlayerIndex == player.PlayerIndex).Count ?? 1;
     }
 
     /// <summary>

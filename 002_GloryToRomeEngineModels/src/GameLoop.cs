@@ -51,7 +51,7 @@ public class GameLoop
 
         // Scoring runs only after the loop exits, so an instant win and a normal ending both reach
         // the same result screen.
-        var result = ScoreCalculator.Calculate(_game);
+        var result = ScoreCalculator.Calculate(_game, isTrainingGame: !_game.BuildingPowersEnabled);
         _screenManager.ShowGameResult(result, _game);
     }
 
@@ -79,7 +79,7 @@ public class GameLoop
         var (choice, cards, jokerRole, playKind) = _input.GetLeaderDecision(_game, leader);
         _turnManager.RecordLeaderChoice(choice, cards, jokerRole, playKind);
 
-        if (choice == LeaderChoice.Thinker)
+        if (choice == LeaderChoice.Think)
         {
             ExecuteThinkerAction(leader);
             // A Thinker action can end the game; returning here skips cleanup and the summary, and
@@ -148,7 +148,7 @@ public class GameLoop
         }
 
         // A follower who chose Thinker resolves it immediately.
-        if (choice == FollowChoice.Thinker)
+        if (choice == FollowChoice.Think)
         {
             ExecuteThinkerAction(follower);
             if (_game.IsGameOver)
@@ -319,7 +319,7 @@ public class GameLoop
         var handBefore = player.Hand.Count;
         ThinkerAction.Execute(_game, player, option);
 
-        if (option == ThinkerOption.CollectClients)
+        if (option == ThinkerOption.DrawFromDeck)
             _game.ActionLog.Add(_game.TurnNumber,
                 new ThinkerEvent(player.PlayerIndex, player.Name, isAcademy, false, player.Hand.Count - handBefore));
         else

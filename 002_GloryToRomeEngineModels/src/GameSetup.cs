@@ -18,7 +18,7 @@ public static class GameSetup
     /// Shuffles decks, determines random starting leader, deals hands.
     /// </summary>
     public static GameState CreateGame(string[] playerNames, GameVersion version,
-        Random? random = null, bool registerPowers = true)
+        Random? random = null, bool buildingPowersEnabled = true)
     {
         if (playerNames.Length < MinPlayers || playerNames.Length > MaxPlayers)
             throw new ArgumentOutOfRangeException(nameof(playerNames), playerNames.Length,
@@ -31,9 +31,8 @@ public static class GameSetup
 
         // Build and shuffle decks
         var deck = DeckFactory.CreateShuffledOrderDeck(version, random);
-        // The Jack pile uses a fixed seed, so its order is the same in every game whatever random
-        // is passed in.
-        var jackDeck = DeckFactory.CreateJackDeck(seed: 1000);
+        // The Jack pile is not shuffled and its ids start at 1000, clear of the order deck's ids.
+        var jackDeck = DeckFactory.CreateJackDeck(startingId: 1000);
 
         // Site supply
         var siteSupply = new SiteSupply(playerCount);
@@ -76,9 +75,10 @@ public static class GameSetup
         var game = new GameState(version, players, deck, pool, jackDeck,
                                  siteSupply, merchantBonus, leaderIndex);
 
-        // With registerPowers false the registry stays empty, so no building power affects the
-        // game.
-        if (registerPowers)
+        // With buildingPowersEnabled false (a training game) the registry stays empty, so no
+        // building power affects the game.
+        game.BuildingPowersEnabled = buildingPowersEnabled;
+        if (buildingPowersEnabled)
         {
             var reg = game.Powers;
             reg.Register(new ShrinePower());

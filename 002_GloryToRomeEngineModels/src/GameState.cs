@@ -59,13 +59,14 @@ public class GameState
     public LegionaryResolution? LastLegionaryResolution { get; set; }
 
     /// <summary>
-    /// Null when no action is in progress. The tuple fields have no names here, so every reader and
-    /// writer must agree on what each position means.
+    /// Null when no action is in progress. Shares TurnState.ActionQueue's list and element names.
     /// </summary>
-    public List<(int, int, int, int)>? CurrentActionQueue { get; set; }
+    public List<(int PlayerIndex, int Count, int BaseAction, int InitialAction)>? CurrentActionQueue { get; set; }
     public Role? CurrentLedRole { get; set; }
 
     public int LeaderIndex { get; set; }
+    /// <summary>False in a training game: no building powers, and no building VP at scoring.</summary>
+    public bool BuildingPowersEnabled { get; set; } = true;
 
 
 

@@ -2,8 +2,8 @@ namespace GloryToRome.Engine.Models;
 
 public interface IGameInput
 {
-    (LeaderChoice choice, List<Card> cards, Role? ledRole, PlayKind kind) GetLeaderDecision(GameState game, PlayerState leader);
-    (FollowChoice choice, List<Card> cards, PlayKind kind) GetFollowDecision(GameState game, PlayerState player);
+    (LeaderChoice choice, List<Card>? cards, Role? role, PlayKind kind) GetLeaderDecision(GameState game, PlayerState leader);
+    (FollowChoice choice, List<Card>? cards, PlayKind kind) GetFollowDecision(GameState game, PlayerState player);
     ThinkerOption GetThinkerOption(GameState game, PlayerState player);
     ActionContext GetRoleActionContext(GameState game, PlayerState player, Role ledRole, int? actionBudget = null);
     ActionContext GetThinkerDiscardContext(GameState game, PlayerState player);

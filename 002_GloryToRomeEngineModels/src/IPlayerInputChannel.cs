@@ -7,17 +7,17 @@ public interface IPlayerInputChannel
 {
     void SetCurrentGame(GameState game);
 
-    T ChooseOne<T>(string prompt, List<(string Label, T Value)> options);
+    T ChooseOne<T>(string prompt, List<(string label, T value)> options);
     /// <summary>
     /// Like ChooseOne, but the menu is presented with zero-based numbering.
     /// </summary>
-    T ChooseZeroBased<T>(string prompt, List<(string Label, T Value)> options);
+    T ChooseZeroBased<T>(string prompt, List<(string label, T value)> options);
     /// <summary>
     /// Returns null when the player takes the skip option.
     /// </summary>
-    T? ChooseOptional<T>(string prompt, List<(string Label, T Value)> options, string skipLabel = "Skip / Pass") where T : class;
-    List<T> ChooseMultiple<T>(string prompt, List<(string Label, T Value)> options, int count);
-    List<T> ChooseMultiple<T>(string prompt, List<(string Label, T Value)> options, int min, int max);
+    T? ChooseOptional<T>(string prompt, List<(string label, T value)> options, string skipLabel = "Skip / Pass") where T : class;
+    List<T> ChooseMultiple<T>(string prompt, List<(string label, T value)> options, int count);
+    List<T> ChooseMultiple<T>(string prompt, List<(string label, T value)> options, int min, int max);
 
     bool Confirm(string prompt);
     void PressEnter(string message);

@@ -6,7 +6,7 @@ namespace GloryToRome.Engine.Models;
 /// Adding a new kind of effect means adding a new subclass —
 /// the discriminator is structural, never parsed from a string.
 /// </summary>
-public abstract record LogEvent;
+public abstract partial record LogEvent;
 
 /// <summary>A player led the round with a role.</summary>
 public sealed record LeadEvent(int PlayerIndex, string PlayerName, Role Role) : LogEvent;

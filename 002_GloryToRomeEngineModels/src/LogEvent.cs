@@ -42,7 +42,7 @@ public record NeighborLegionaryResult(
 [JsonDerivedType(typeof(OutOfTownFoundationLaidEvent), "outOfTownFoundationLaid")]
 [JsonDerivedType(typeof(MaterialAddedEvent), "materialAdded")]
 [JsonDerivedType(typeof(StructureCompletedEvent), "structureCompleted")]
-public abstract record LogEvent
+public abstract partial record LogEvent
 {
     /// <summary>
     /// Every event carries this through the base type, and it is set only at construction.

@@ -33,11 +33,11 @@ public sealed class PlayerRoutedGameInput : IGameInput
     /// </summary>
     private IGameInput For(PlayerState player) => _byPlayer[player.PlayerIndex];
 
-    public (LeaderChoice Choice, List<Card> Cards, Role? Role, PlayKind? OverridePlay) GetLeaderDecision(
+    public (LeaderChoice choice, List<Card>? cards, Role? role, PlayKind kind) GetLeaderDecision(
         GameState game, PlayerState leader)
         => For(leader).GetLeaderDecision(game, leader);
 
-    public (FollowChoice Choice, List<Card> Cards, PlayKind? OverridePlay) GetFollowDecision(
+    public (FollowChoice choice, List<Card>? cards, PlayKind kind) GetFollowDecision(
         GameState game, PlayerState player)
         => For(player).GetFollowDecision(game, player);
 

@@ -46,7 +46,7 @@ public class SiteSupply
             for (var i = 0; i < inTownCount; i++)
             {
                 // Pushed onto a stack, so the highest id of each pile is taken first.
-                inTown.Push(Site.Create(id++, material, outOfTown: false));
+                inTown.Push(Site.Create(id++, material, isOutOfTown: false));
             }
 
             _inTownSites[material] = inTown;
@@ -54,7 +54,7 @@ public class SiteSupply
             var outOfTown = new Stack<Site>(outOfTownCount);
             for (var i = 0; i < outOfTownCount; i++)
             {
-                outOfTown.Push(Site.Create(id++, material, outOfTown: true));
+                outOfTown.Push(Site.Create(id++, material, isOutOfTown: true));
             }
 
             _outOfTownSites[material] = outOfTown;

@@ -1,4 +1,3 @@
-using GloryToRome.Engine.Cards;
 
 namespace GloryToRome.Engine.Models;
 

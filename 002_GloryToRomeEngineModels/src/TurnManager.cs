@@ -45,8 +45,8 @@ public class TurnManager
         if (State.Phase != TurnPhase.LeaderDecision)
             throw new InvalidOperationException($"Cannot record leader choice in {State.Phase} phase.");
 
-        // Passing skips the follow and action phases entirely and goes straight to cleanup.
-        if (choice == LeaderChoice.PassPetition)
+        // Thinking skips the follow and action phases entirely and goes straight to cleanup.
+        if (choice == LeaderChoice.Think)
         {
             State.Phase = TurnPhase.Cleanup;
             return;

@@ -1,4 +1,3 @@
-using GloryToRome.Engine.Models.Powers;
 
 namespace GloryToRome.Engine.Models.Actions;
 
@@ -46,9 +45,9 @@ public class CraftsmanAction : IRoleActionHandler
         var entryResult = context.BuildMode switch
         {
             BuildMode.LayFoundation when context.IsOutOfTownSite && context.UseOutOfTownSingleAction && game.Powers.AllowSingleActionOutOfTown(player)
-                => BuildingActionHelper.LayOutOfTownFoundation(game, player, context.ChosenCard!, cardSource, free: true, overrideSiteMaterial: context.OverrideSiteMaterial is not null && game.Powers.AllowAnySiteMaterial(player, context.ChosenCard!.Name!.Value) ? context.OverrideSiteMaterial : null),
+                => BuildingActionHelper.LayOutOfTownFoundation(game, player, context.ChosenCard!, cardSource, singleAction: true, overrideSiteMaterial: context.OverrideSiteMaterial is not null && game.Powers.AllowAnySiteMaterial(player, context.ChosenCard!.Name!.Value) ? context.OverrideSiteMaterial : null),
             BuildMode.LayFoundation when context.IsOutOfTownSite
-                => BuildingActionHelper.LayOutOfTownFoundation(game, player, context.ChosenCard!, cardSource, free: false, overrideSiteMaterial: context.OverrideSiteMaterial is not null && game.Powers.AllowAnySiteMaterial(player, context.ChosenCard!.Name!.Value) ? context.OverrideSiteMaterial : null),
+                => BuildingActionHelper.LayOutOfTownFoundation(game, player, context.ChosenCard!, cardSource, singleAction: false, overrideSiteMaterial: context.OverrideSiteMaterial is not null && game.Powers.AllowAnySiteMaterial(player, context.ChosenCard!.Name!.Value) ? context.OverrideSiteMaterial : null),
             BuildMode.LayFoundation
                 => BuildingActionHelper.LayInTownFoundation(game, player, context.ChosenCard!, cardSource, overrideSiteMaterial: context.OverrideSiteMaterial is not null && game.Powers.AllowAnySiteMaterial(player, context.ChosenCard!.Name!.Value) ? context.OverrideSiteMaterial : null),
             BuildMode.AddMaterial when context.UseScriptoriumCompletion && game.Powers.AllowScriptoriumCompletion(player)

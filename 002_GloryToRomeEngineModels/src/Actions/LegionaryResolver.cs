@@ -68,7 +68,7 @@ public static class LegionaryResolver
             var fromHand = neighborSurrender.Select(c => c.Name!.Value.GetMaterial()).ToList();
             var fromStock = stockSurrender.Select(c => c.Name!.Value.GetMaterial()).ToList();
             neighborResults.Add(new NeighborLegionaryResult(
-                t.PlayerIndex, t.Name, WasProtected: false, ProtectionSource: null,
+                t.PlayerIndex, t.Name, Protected: false, ProtectedBy: null,
                 fromHand, fromStock));
         }
 

@@ -1,4 +1,3 @@
-using GloryToRome.Engine.Models.Words;
 
 namespace GloryToRome.Engine.Models.Actions;
 
