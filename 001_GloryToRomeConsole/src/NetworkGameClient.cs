@@ -52,6 +52,7 @@ public sealed class NetworkGameClient
     public void Run(GameSyncMessage sync)
     {
         if (Show(sync)) return;
+        DrawBoard();
 
         foreach (var evt in _events.GetConsumingEnumerable())
         {
@@ -62,8 +63,7 @@ public sealed class NetworkGameClient
                     break;
 
                 case PromptEvent { Prompt: var prompt, Answer: var answer }:
-                    GameRenderer.RenderPublicState(_latest!.View, _latest.Log, _out);
-                    GameRenderer.RenderPlayerView(_latest.View, _out);
+                    DrawBoard();
                     answer.TrySetResult(Ask(prompt));
                     break;
 
@@ -93,6 +93,12 @@ public sealed class NetworkGameClient
         if (sync.Result is null) return false;
         GameResultRenderer.Render(sync.Result, sync.Start, sync.View, _out);
         return true;
+    }
+
+    private void DrawBoard()
+    {
+        GameRenderer.RenderPublicState(_latest!.View, _latest.Log, _out);
+        GameRenderer.RenderPlayerView(_latest.View, _out);
     }
 
     private PromptResponse Ask(GamePrompt prompt)
