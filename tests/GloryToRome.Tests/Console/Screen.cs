@@ -1,0 +1,43 @@
+using System.Text.RegularExpressions;
+
+namespace GloryToRome.Tests.Console;
+
+/// <summary>
+/// A terminal for a test: what the program writes, and a player who reads what was written since
+/// the last answer and replies to it.
+/// </summary>
+public sealed partial class Screen : TextReader
+{
+    private readonly Func<string, string?> _reply;
+    private int _seen;
+
+    public Screen(Func<string, string?> reply) => _reply = reply;
+
+    public Screen(params string[] lines)
+    {
+        var queue = new Queue<string>(lines);
+        _reply = _ => queue.Count > 0 ? queue.Dequeue() : throw new InvalidOperationException("Script exhausted.");
+    }
+
+    public StringWriter Output { get; } = new();
+
+    /// <summary>Everything written so far, without the styling escape codes.</summary>
+    public string Text => Plain(Output.ToString());
+
+    public static string Plain(string text) => EscapeCode().Replace(text, "");
+
+    public override string? ReadLine()
+    {
+        string fresh;
+        lock (Output)
+        {
+            var text = Output.ToString();
+            fresh = Plain(text[_seen..]);
+            _seen = text.Length;
+        }
+        return _reply(fresh);
+    }
+
+    [GeneratedRegex("\u001b\\[[0-9;]*m")]
+    private static partial Regex EscapeCode();
+}
