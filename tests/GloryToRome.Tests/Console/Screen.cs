@@ -11,18 +11,28 @@ public sealed partial class Screen : TextReader
     private readonly Func<string, string?> _reply;
     private int _seen;
 
-    public Screen(Func<string, string?> reply) => _reply = reply;
+    public Screen(Func<string, string?> reply)
+    {
+        _reply = reply;
+        Output = TextWriter.Synchronized(_written);
+    }
 
-    public Screen(params string[] lines)
+    public Screen(params string[] lines) : this(_ => null)
     {
         var queue = new Queue<string>(lines);
         _reply = _ => queue.Count > 0 ? queue.Dequeue() : throw new InvalidOperationException("Script exhausted.");
     }
 
-    public StringWriter Output { get; } = new();
+    private readonly StringWriter _written = new();
+
+    /// <summary>Synchronised, so a test may read what was written while the program writes.</summary>
+    public TextWriter Output { get; }
 
     /// <summary>Everything written so far, without the styling escape codes.</summary>
-    public string Text => Plain(Output.ToString());
+    public string Text
+    {
+        get { lock (Output) return Plain(_written.ToString()); }
+    }
 
     public static string Plain(string text) => EscapeCode().Replace(text, "");
 
@@ -31,7 +41,7 @@ public sealed partial class Screen : TextReader
         string fresh;
         lock (Output)
         {
-            var text = Output.ToString();
+            var text = _written.ToString();
             fresh = Plain(text[_seen..]);
             _seen = text.Length;
         }
