@@ -9,7 +9,6 @@ namespace GloryToRome.Tests;
 public sealed class ScriptedChannel(int seed) : IPlayerInputChannel
 {
     private readonly Random _random = new(seed);
-    public int Questions { get; private set; }
 
     public void SetCurrentGame(GameState game) { }
     public T ChooseOne<T>(string prompt, List<(string label, T value)> options) => Pick(options);
@@ -19,18 +18,11 @@ public sealed class ScriptedChannel(int seed) : IPlayerInputChannel
     public List<T> ChooseMultiple<T>(string prompt, List<(string label, T value)> options, int count) =>
         ChooseMultiple(prompt, options, count, count);
     public List<T> ChooseMultiple<T>(string prompt, List<(string label, T value)> options, int min, int max)
-    {
-        Questions++;
-        return options.OrderBy(_ => _random.Next()).Take(_random.Next(min, Math.Min(max, options.Count) + 1)).Select(o => o.value).ToList();
-    }
-    public bool Confirm(string prompt) { Questions++; return _random.Next(2) == 0; }
+        => options.OrderBy(_ => _random.Next()).Take(_random.Next(min, Math.Min(max, options.Count) + 1)).Select(o => o.value).ToList();
+    public bool Confirm(string prompt) => _random.Next(2) == 0;
     public void PressEnter(string message) { }
     public void Notice(string message) { }
     public void RefreshView(GameState game, PlayerState player, TurnPhase phase) { }
 
-    private T Pick<T>(List<(string label, T value)> options)
-    {
-        Questions++;
-        return options[_random.Next(options.Count)].value;
-    }
+    private T Pick<T>(List<(string label, T value)> options) => options[_random.Next(options.Count)].value;
 }
