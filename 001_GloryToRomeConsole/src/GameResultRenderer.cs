@@ -188,9 +188,9 @@ public static class GameResultRenderer
             var right = i + 1 < materials.Count
                 ? BonusEntry(materials[i + 1], bonuses, game)
                 : "";
-            // The left cell is padded to 24 characters. If ForMaterial adds colour escape codes,
-            // they count toward that width, so the columns may not line up exactly.
-            output.WriteLine($" {left,-24}{right}");
+            // The left cell is padded to 24 visible characters; colour escape codes don't count.
+            var padding = new string(' ', Math.Max(0, 24 - ConsoleColour.VisibleLength(left)));
+            output.WriteLine($" {left}{padding}{right}");
         }
     }
 

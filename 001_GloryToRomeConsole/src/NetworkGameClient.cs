@@ -21,7 +21,7 @@ public sealed class NetworkGameClient
     public NetworkGameClient(TextReader input, TextWriter output)
     {
         _out = output;
-        _input = new InputHandler(input, output);
+        _input = new InputHandler(input, output) { HelpAction = () => HelpReference.ShowHelp(input, output) };
     }
 
     public void PostServerMessage(ServerMessage message) =>

@@ -22,7 +22,7 @@ public class OnlineClientTests
         var result = ScoreCalculator.Calculate(game, isTrainingGame: false);
         var connection = new FakeConnection();
         PromptResponse? answer = null;
-        var screen = new Screen("Ann", "1", "1", "2", "y");
+        var screen = new Screen("Ann", "1", "1", "?", "0", "2", "y");
 
         Flow(connection, screen, _ =>
         {
@@ -36,7 +36,8 @@ public class OnlineClientTests
         var text = screen.Text;
         Assert.Contains("Room created. Share this join code: ABCD-2345", text);
         Assert.Contains("YOUR STATUS (Ann)", text);
-        Assert.Contains("Pick a card:", text);
+        var help = text.IndexOf("═══ HELP ═══");
+        Assert.InRange(help, text.IndexOf("Pick a card:") + 1, text.LastIndexOf("Pick a card:"));
         Assert.Contains("GAME OVER - Deck Exhausted", text);
         Assert.Contains("Ann wins! (tiebreak - 5 cards in hand vs 0)", text);
         Assert.EndsWith("Returning to the main menu." + Environment.NewLine, text);

@@ -78,6 +78,8 @@ public class RendererTests
         Assert.Contains("Player  Influence Vault Bonus Buildings TOTAL", lines);
         Assert.Contains(lines, l => l.StartsWith("Ann*    ") && l.EndsWith($"{2 + game.Deck[0].Name!.Value.GetValue() + 3,5}"));
         Assert.Contains("Ann wins!", lines);
+        // Each merchant-bonus row holds two entries, the right one starting in the same column.
+        Assert.All(lines.SkipWhile(l => l != "Merchant Bonuses:").Skip(1).Take(3), row => Assert.Matches(@"^ .{23} \w+: ", row));
 
         game.Players[0].Vault.Clear();
         Assert.Contains("Maximus wins! (tiebreak - position, tied on 0 cards in hand)", Render());
