@@ -93,9 +93,8 @@ public class GameSetupFlow
         while (true)
         {
             _out.Write($"Number of players (2-5): ");
-            // A closed input stream gives null, which is treated as empty. The prompt then
-            // repeats, so exhausted input leaves this loop running forever.
-            var input = (_in.ReadLine() ?? "").Trim();
+            // A closed input stream throws rather than repeating the prompt forever.
+            var input = (_in.ReadLine() ?? throw new InvalidOperationException("Input stream exhausted before the player count was entered.")).Trim();
             // The range 2–5 is inclusive. Non-numeric or out-of-range text makes the prompt
             // repeat.
             if (int.TryParse(input, out int count) && count >= 2 && count <= 5)
@@ -112,7 +111,7 @@ public class GameSetupFlow
             while (true)
             {
                 _out.Write($"Player {i + 1} name: ");
-                var name = (_in.ReadLine() ?? "").Trim();
+                var name = (_in.ReadLine() ?? throw new InvalidOperationException("Input stream exhausted before a name was entered.")).Trim();
                 if (string.IsNullOrEmpty(name))
                 {
                     _out.WriteLine("Name cannot be empty. Try again.");

@@ -24,9 +24,8 @@ public class HelpReference
             output.WriteLine("  0. Return to game");
             output.Write("> ");
 
-            // A null from a closed stream becomes empty and falls through to the default case.
-            // With no more input, the menu loop never ends.
-            var choice = (input.ReadLine() ?? "").Trim();
+            // A closed stream throws rather than redrawing the menu forever.
+            var choice = (input.ReadLine() ?? throw new InvalidOperationException("Input stream exhausted before a valid selection was made.")).Trim();
             switch (choice)
             {
                 case "1":

@@ -67,9 +67,8 @@ public class InputHandler : IPlayerInputChannel
         while (true)
         {
             _out.Write("> ");
-            // A closed input stream reads as an empty string, which fails the number check, so
-            // this loop keeps prompting and never returns once input is exhausted.
-            var input = (_in.ReadLine() ?? "").Trim();
+            // A closed input stream throws, as in ChooseMultiple, rather than prompting forever.
+            var input = (_in.ReadLine() ?? throw new InvalidOperationException("Input stream exhausted before a valid selection was made.")).Trim();
 
             // Show help message? 
             if (input is "?" or "h" or "H")
@@ -115,7 +114,7 @@ public class InputHandler : IPlayerInputChannel
         while (true)
         {
             _out.Write("> ");
-            var input = (_in.ReadLine() ?? "").Trim();
+            var input = (_in.ReadLine() ?? throw new InvalidOperationException("Input stream exhausted before a valid selection was made.")).Trim();
 
             // Show help message? 
             if (input is "?" or "h" or "H")
@@ -160,7 +159,7 @@ public class InputHandler : IPlayerInputChannel
         while (true)
         {
             _out.Write("> ");
-            var input = (_in.ReadLine() ?? "").Trim();
+            var input = (_in.ReadLine() ?? throw new InvalidOperationException("Input stream exhausted before a valid selection was made.")).Trim();
 
             // Show help message? 
             if (input is "?" or "h" or "H")
@@ -253,7 +252,7 @@ public class InputHandler : IPlayerInputChannel
             _out.Write("> ");
             var rawInput = _in.ReadLine();
 
-            // Unlike the single-choice methods, a closed stream throws here instead of looping
+            // A closed stream throws here, as in the single-choice methods, instead of looping
             // forever on empty input.
             if (rawInput is null)
                 // Input stream exhausted — escalate so callers DO NOT BLOCK ON INFINITE WAIT.
@@ -318,9 +317,8 @@ public class InputHandler : IPlayerInputChannel
         while (true)
         {
             _out.Write("> ");
-            // Lower-casing makes "Y" and "YES" match too; an empty line from a closed stream loops
-            // here forever.
-            var input = (_in.ReadLine() ?? "").Trim().ToLowerInvariant();
+            // Lower-casing makes "Y" and "YES" match too; a closed stream throws.
+            var input = (_in.ReadLine() ?? throw new InvalidOperationException("Input stream exhausted before y or n was entered.")).Trim().ToLowerInvariant();
             if (input is "y" or "yes") return true;
             if (input is "n" or "no") return false;
             

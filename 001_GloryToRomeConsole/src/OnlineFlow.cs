@@ -240,9 +240,8 @@ namespace GloryToRome.Console
             while (true)
             {
                 _out.Write("Your display name: ");
-                // A null from ReadLine at end of input becomes an empty string, so a closed input
-                // keeps this prompt looping.
-                string raw = (_in.ReadLine() ?? "").Trim();
+                // A closed input throws rather than repeating this prompt forever.
+                string raw = (_in.ReadLine() ?? throw new InvalidOperationException("Input stream exhausted before a name was entered.")).Trim();
                 if (raw.Length > 0) return raw;
                 _out.WriteLine("Name cannot be empty.");
             }

@@ -69,8 +69,8 @@ public sealed class SignalRServerConnection : IServerConnection
 				}
 				catch
 				{
-					// A failed rejoin call raises no event at all.
-					return;
+					// A failed rejoin call is reported as an invalid rejoin, as when no token was saved.
+					result = new RejoinResult(RejoinOutcome.UnknownToken, null, null);
 				}
 			}
 

@@ -78,4 +78,24 @@ public class LocalGameTests
         Assert.Contains("GAME RULES", text);
         Assert.Equal(2, Regex.Matches(text, "Pick:").Count);
     }
+
+    [Fact]
+    public void InputThatEndsAtAMenuTheHelpOrAYesNoQuestionFailsInsteadOfAskingAgain()
+    {
+        var game = GameSetup.CreateGame(["Ann", "Bob"], GameVersion.Republic);
+        foreach (var (script, ask) in new (string[], Action<InputHandler>)[]
+        {
+            ([], input => input.ChooseOne("Pick:", [("first", 1)])),
+            (["?"], input => input.ChooseOne("Pick:", [("first", 1)])),
+            ([], input => input.Confirm("Sure?")),
+        })
+        {
+            var screen = new Screen(script);
+            var input = new InputHandler(screen, screen.Output);
+            input.SetCurrentGame(game);
+
+            var error = Assert.Throws<InvalidOperationException>(() => ask(input));
+            Assert.StartsWith("Input stream exhausted", error.Message);
+        }
+    }
 }

@@ -20,7 +20,15 @@ public sealed partial class Screen : TextReader
     public Screen(params string[] lines) : this(_ => null)
     {
         var queue = new Queue<string>(lines);
-        _reply = _ => queue.Count > 0 ? queue.Dequeue() : throw new InvalidOperationException("Script exhausted.");
+        // The end of the script reads as a closed stream once; reading past it again fails the test.
+        var ended = false;
+        _reply = _ =>
+        {
+            if (queue.Count > 0) return queue.Dequeue();
+            if (ended) throw new InvalidOperationException("Script exhausted.");
+            ended = true;
+            return null;
+        };
     }
 
     private readonly StringWriter _written = new();
