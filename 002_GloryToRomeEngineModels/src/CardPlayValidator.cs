@@ -161,11 +161,11 @@ public static class CardPlayValidator
     /// <exception cref="InvalidOperationException">Thrown when any card is not found in the player's hand.</exception>
     public static void ValidateCardsInHand(List<Card> cards, PlayerState player)
     {
-        // Each card is checked on its own, so the same card listed twice passes if the hand holds
-        // it once; matching uses Contains, so it depends on Card equality.
+        // Each card must be in the hand as many times as it is listed, so the same card listed
+        // twice fails when the hand holds it once; matching depends on Card equality.
         foreach (var card in cards)
         {
-            if (!player.Hand.Contains(card))
+            if (cards.Count(card.Equals) > player.Hand.Count(card.Equals))
             {
                 throw new InvalidOperationException($"Card {card} is not in {player.Name}'s hand.");
             }
@@ -177,11 +177,10 @@ public static class CardPlayValidator
     /// </summary>
     private static Role ValidatePetitionCards(List<Card> cards, GameVersion version, bool circusAllowed = false)
     {
-        // Republic, or Circus in any version, needs 2 cards; otherwise 3. Circus in a 3-card
-        // version makes 3 cards fail.
-        int expectedCardCount = version == GameVersion.Republic || circusAllowed ? 2 : 3;
+        // Republic needs 2 cards and Imperium 3; Circus also allows 2 in a 3-card version.
+        int expectedCardCount = version == GameVersion.Republic ? 2 : 3;
 
-        if (cards.Count != expectedCardCount)
+        if (cards.Count != expectedCardCount && !(circusAllowed && cards.Count == 2))
         {
             throw new ArgumentException($"Petition requires exactly {expectedCardCount} cards in {version}, but got {cards.Count}.", nameof(cards));
         }

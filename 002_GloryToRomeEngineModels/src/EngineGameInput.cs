@@ -122,7 +122,7 @@ public class EngineGameInput : IGameInput
         {
             options.Add((PowerName(CardName.Palace) + ": follow with multiple cards", () =>
             {
-                var cards = PickPalaceCards(player.Hand, ledRole);
+                var cards = PickPalaceCards(player.Hand, ledRole, anyCard: crane && ledRole == Role.Architect);
                 return (FollowChoice.Follow, cards, PlayKind.Palace);
             }));
         }
@@ -854,14 +854,14 @@ public class EngineGameInput : IGameInput
                         int n = group.Count();
                         var countNote = n > 1 ? $" ({_fmt.Times}{n})" : "";
                         bool giveBonus = completes && (game.Powers.HasThinkerCompletionBonus(str.Name) || game.Powers.GetCompletionBonusRole(str.Name) != null);
+                        bool isPrison = completes && str.Name == CardName.Prison;
                         var overridePrefix = PowerOverridePrefix(game, player, group.First(), str);
                         poolOptionAdded = true;
                         options.Add(($"{PowerTag(CardName.Archway)} {overridePrefix}Add {MatLabel(groupMat)} to {StructLabel(str)} (pool){countNote}{completionSuffix}",
                             () =>
                             {
-                                // Unlike the stockpile path, the pool path does not queue the
-                                // Prison follow-up.
                                 if (giveBonus) EnqueueCompletionBonuses(game, player, str);
+                                if (isPrison) EnqueuePrisonContext(game, player);
                                 return new ActionContext
                                 {
                                     ChosenCard = group.First(),
@@ -1202,9 +1202,9 @@ public class EngineGameInput : IGameInput
     /// At least 2 cards must be chosen, and every chosen card is a Jack or a card of the given
     /// role.
     /// </summary>
-    private List<Card> PickPalaceCards(List<Card> hand, Role role)
+    private List<Card> PickPalaceCards(List<Card> hand, Role role, bool anyCard = false)
     {
-        var cards = hand.Where(c => c.IsJack || c.Name!.Value.GetRole() == role).ToList();
+        var cards = hand.Where(c => anyCard || c.IsJack || c.Name!.Value.GetRole() == role).ToList();
         var options = cards.Select(c => ((string)CardLabel(c), c)).ToList();
         return _channel.ChooseMultiple($"Select cards to play as {RoleLabel(role)} (Jacks allowed):", options, 2, cards.Count);
     }

@@ -223,7 +223,8 @@ public class GameLoop
             ExecuteAcademyThinkerIfActive(actionPlayer);
         }
 
-        return true;
+        // The Academy Thinker may have drawn the deck empty and ended the game.
+        return !_game.IsGameOver;
     }
 
     private void ExecuteAcademyThinkerIfActive(PlayerState player)

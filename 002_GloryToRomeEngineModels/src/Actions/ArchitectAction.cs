@@ -24,11 +24,10 @@ public static class BuildingActionHelper
         if (!game.Sites.IsInTownAvailable(neededMaterial))
             throw new InvalidOperationException($"No in-town {neededMaterial} site is available.");
 
-        // The site is taken before the card is removed; if the card is missing, the site has
-        // already left the supply.
-        var site = game.Sites.TakeInTownSite(neededMaterial);
+        // The card is removed before the site is taken, so a missing card leaves the supply whole.
         if (!source.Remove(foundationCard))
             throw new InvalidOperationException("Foundation card is not in the source collection.");
+        var site = game.Sites.TakeInTownSite(neededMaterial);
 
         player.Structures.Add(new Structure(foundationCard, site));
         game.ActionLog.Add(game.TurnNumber, new FoundationLaidEvent(
@@ -54,7 +53,7 @@ public static class BuildingActionHelper
         if (!game.Sites.IsOutOfTownAvailable(neededMaterial))
             throw new InvalidOperationException($"No out-of-town {neededMaterial} site is available.");
 
-        // Here the card is removed before the site is taken, the reverse of the in-town order.
+        // As in town, the card is removed before the site is taken.
         if (!source.Remove(foundationCard))
             throw new InvalidOperationException("Foundation card is not in the source collection.");
 

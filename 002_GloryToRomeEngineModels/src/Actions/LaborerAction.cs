@@ -17,6 +17,9 @@ public class LaborerAction : IRoleActionHandler
             && game.Powers.CanStockpileFromHand(player);
 
         if (!hasPoolCard && !hasDockCard) return ActionResult.Skipped;
+        // A Jack has no material, so it is refused before any card moves.
+        if (hasDockCard && context.DockHandCard!.IsJack)
+            throw new InvalidOperationException("Cannot stockpile a Jack.");
 
         if (hasPoolCard)
         {

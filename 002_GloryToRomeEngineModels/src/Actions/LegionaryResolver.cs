@@ -28,6 +28,16 @@ public static class LegionaryResolver
         }
 
         var demandedMaterials = demandCards.Select(c => c.Name!.Value.GetMaterial()).ToList();
+        var targets = GetTargets(game, player);
+        var legionaryToStockpile = game.Powers.CanDemandFromStockpile(player);
+
+        // Every target's surrenders are validated before any card moves, so one bad list leaves
+        // the pool and every target untouched. Both zones are checked, hand first.
+        foreach (var t in targets.Where(t => !IsProtectedFromDemand(game, t, player)))
+        {
+            ValidateZoneSurrenders(t, neighborSurrenders.GetValueOrDefault(t.PlayerIndex, []), t.Hand, demandedMaterials, demandable: true, "hand");
+            ValidateZoneSurrenders(t, stockpileSurrenders.GetValueOrDefault(t.PlayerIndex, []), t.Stockpile, demandedMaterials, demandable: legionaryToStockpile, "stockpile");
+        }
 
         var poolResults = new List<PoolLegionaryResult>();
         // One pool card is taken per demand card, so two Brick demands can take up to two Brick
@@ -39,9 +49,7 @@ public static class LegionaryResolver
             poolResults.Add(new PoolLegionaryResult(mat, drew));
         }
 
-        var targets = GetTargets(game, player);
         var allAll = game.Powers.CanDemandAllOpponents(player);
-        var legionaryToStockpile = game.Powers.CanDemandFromStockpile(player);
         var neighborResults = new List<NeighborLegionaryResult>();
         foreach (var t in targets)
         {
@@ -56,11 +64,6 @@ public static class LegionaryResolver
             // of the demanded materials.
             var neighborSurrender = neighborSurrenders.GetValueOrDefault(t.PlayerIndex, []);
             var stockSurrender = stockpileSurrenders.GetValueOrDefault(t.PlayerIndex, []);
-
-            // Both zones are validated before either is applied, so a failed stockpile check
-            // leaves the hand untouched.
-            ValidateZoneSurrenders(t, neighborSurrender, t.Hand, demandedMaterials, demandable: true, "hand");
-            ValidateZoneSurrenders(t, stockSurrender, t.Stockpile, demandedMaterials, demandable: legionaryToStockpile, "stockpile");
 
             ApplyZoneSurrenders(player, t.Hand, neighborSurrender);
             ApplyZoneSurrenders(player, t.Stockpile, stockSurrender);

@@ -18,6 +18,9 @@ public class MerchantAction : IRoleActionHandler
             && game.Powers.CanVaultFromHand(player);
 
         if (!hasStockpileCard && !hasDrawnCard && !hasBasilicaCard) return ActionResult.Skipped;
+        // A Jack has no material, so it is refused before any card moves.
+        if (hasBasilicaCard && context.BasilicaHandCard!.IsJack)
+            throw new InvalidOperationException("Cannot vault a Jack.");
 
         if (hasStockpileCard)
         {

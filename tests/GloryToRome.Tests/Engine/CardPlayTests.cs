@@ -1,4 +1,7 @@
+using System.Text.RegularExpressions;
+using GloryToRome.Console;
 using GloryToRome.Engine.Models;
+using GloryToRome.Tests.Console;
 using static GloryToRome.Tests.Engine.Table;
 
 namespace GloryToRome.Tests.Engine;
@@ -13,6 +16,9 @@ public class CardPlayTests
         Assert.ThrowsAny<ArgumentException>(() => CardPlayValidator.ValidateAndResolveLead(two, Role.Patron, GameVersion.Imperium, PlayKind.Petition));
         var three = two.Append(C(CardName.Road)).ToList();
         Assert.Equal(Role.Patron, CardPlayValidator.ValidateAndResolveLead(three, Role.Patron, GameVersion.Imperium, PlayKind.Petition));
+        // Circus allows two cards in Imperium and still accepts three.
+        Assert.Equal(Role.Patron, CardPlayValidator.ValidateAndResolveLead(two, Role.Patron, GameVersion.Imperium, PlayKind.Petition, circusAllowed: true));
+        Assert.Equal(Role.Patron, CardPlayValidator.ValidateAndResolveLead(three, Role.Patron, GameVersion.Imperium, PlayKind.Petition, circusAllowed: true));
         Assert.ThrowsAny<ArgumentException>(() => CardPlayValidator.ValidateAndResolveLead(
             [C(CardName.Bar), C(CardName.Dock)], Role.Patron, GameVersion.Republic, PlayKind.Petition));
     }
@@ -39,6 +45,24 @@ public class CardPlayTests
         Assert.Equal(Role.Craftsman, CardPlayValidator.ValidateAndResolveLead(cards, Role.Patron, GameVersion.Republic, PlayKind.Palace, palaceAllowed: true));
         Assert.ThrowsAny<ArgumentException>(() => CardPlayValidator.ValidateAndResolveLead(
             [C(CardName.Dock), C(CardName.Bar)], null, GameVersion.Republic, PlayKind.Palace, palaceAllowed: true));
+    }
+
+    [Fact]
+    public void WithACraneAPalaceFollowOfAnArchitectMayPickCardsOfAnyRole()
+    {
+        var game = Game();
+        var player = game.Players[1];
+        Build(game, player, CardName.Palace);
+        Build(game, player, CardName.Crane);
+        var cards = new List<Card> { C(CardName.Bar), C(CardName.Dock) };
+        player.Hand.AddRange(cards);
+        game.CurrentLedRole = Role.Architect;
+        var screen = new Screen(fresh => fresh.Contains("Choose:") ? Regex.Match(fresh, @"(\d+)\. Palace: follow").Groups[1].Value : "1 2");
+
+        var (choice, played, kind) = new EngineGameInput(new InputHandler(screen, screen.Output), new PlainLabelFormatter()).GetFollowDecision(game, player);
+
+        Assert.Equal((FollowChoice.Follow, PlayKind.Palace), (choice, kind));
+        Assert.Equal(cards, played);
     }
 
     [Fact]
@@ -77,6 +101,8 @@ public class CardPlayTests
         var turns = new TurnManager(game);
         turns.StartTurn();
 
+        // One card listed twice is not two cards from the hand.
+        Assert.Throws<InvalidOperationException>(() => turns.RecordLeaderChoice(LeaderChoice.Lead, [lead, lead], Role.Laborer, PlayKind.Petition));
         turns.RecordLeaderChoice(LeaderChoice.Lead, [lead]);
         turns.RecordFollowChoice(1, FollowChoice.Follow, [follow]);
         turns.RecordFollowChoice(2, FollowChoice.Think);

@@ -1,4 +1,7 @@
+using System.Text.RegularExpressions;
+using GloryToRome.Console;
 using GloryToRome.Engine.Models;
+using GloryToRome.Tests.Console;
 using static GloryToRome.Tests.Engine.Table;
 
 namespace GloryToRome.Tests.Engine;
@@ -22,6 +25,16 @@ public class RoleActionTests
         Assert.Equal([card], Me.Stockpile);
         Assert.Empty(_game.Pool);
         Assert.Equal(ActionResult.Skipped, Act(Role.Laborer, new ActionContext()));
+
+        // With a Dock, a Jack from hand is refused before the pool card moves.
+        Build(_game, Me, CardName.Dock);
+        var second = C(CardName.Road);
+        var jack = Jack();
+        _game.Pool.Add(second);
+        Me.Hand.Add(jack);
+        Assert.Throws<InvalidOperationException>(() => Act(Role.Laborer, new ActionContext { ChosenCard = second, DockHandCard = jack }));
+        Assert.Equal([card], Me.Stockpile);
+        Assert.Equal([jack], Me.Hand);
     }
 
     [Fact]
@@ -48,6 +61,14 @@ public class RoleActionTests
 
         Assert.Equal(cards.Take(2), Me.Vault);
         Assert.Throws<InvalidOperationException>(() => Act(Role.Merchant, new ActionContext { ChosenCard = cards[2] }));
+
+        // A Basilica widens the vault, but a Jack from hand is refused before the stockpile card moves.
+        Build(_game, Me, CardName.Basilica);
+        var jack = Jack();
+        Me.Hand.Add(jack);
+        Assert.Throws<InvalidOperationException>(() => Act(Role.Merchant, new ActionContext { ChosenCard = cards[2], BasilicaHandCard = jack }));
+        Assert.Equal([cards[2]], Me.Stockpile);
+        Assert.Equal([jack], Me.Hand);
     }
 
     [Fact]
@@ -71,6 +92,23 @@ public class RoleActionTests
         // Insula's power: two more clients than influence.
         Assert.Equal(5, _game.Powers.GetMaxClientele(Me));
         Assert.IsType<StructureCompletedEvent>(_game.ActionLog.Events[^1]);
+    }
+
+    [Fact]
+    public void AnArchwayPoolMaterialThatCompletesAPrisonQueuesThePrisonExchange()
+    {
+        Build(_game, Me, CardName.Archway);
+        var prison = C(CardName.Prison);
+        Me.Hand.Add(prison);
+        Act(Role.Craftsman, new ActionContext { ChosenCard = prison, BuildMode = BuildMode.LayFoundation });
+        Me.Structures.Single(s => s.Name == CardName.Prison).Materials.AddRange([C(CardName.Villa), C(CardName.Villa)]);
+        _game.Pool.Add(C(CardName.Villa));
+        var screen = new Screen(fresh => Regex.Match(fresh, @"(\d+)\. \[Archway\] Add Stone to Prison").Groups[1].Value);
+
+        var context = new EngineGameInput(new InputHandler(screen, screen.Output), new PlainLabelFormatter()).GetRoleActionContext(_game, Me, Role.Architect);
+
+        Assert.True(context.UsePoolForArchitectMaterial);
+        Assert.Single(_game.PrisonCompletionContexts);
     }
 
     [Fact]
@@ -108,10 +146,14 @@ public class RoleActionTests
     public void ANeighbourMustSurrenderWhatTheyHold()
     {
         var demand = C(CardName.Academy);
+        var fromPool = C(CardName.Foundry);
         Me.Hand.Add(demand);
+        _game.Pool.Add(fromPool);
         Neighbour.Hand.Add(C(CardName.Gate));
 
         Assert.Throws<InvalidOperationException>(() => Act(Role.Legionary, new ActionContext { DemandCards = [demand] }));
+        Assert.Equal([fromPool], _game.Pool);
+        Assert.Empty(Me.Stockpile);
     }
 
     [Fact]

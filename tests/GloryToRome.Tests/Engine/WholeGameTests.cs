@@ -1,4 +1,7 @@
+using System.Text.RegularExpressions;
+using GloryToRome.Console;
 using GloryToRome.Engine.Models;
+using GloryToRome.Tests.Console;
 
 namespace GloryToRome.Tests.Engine;
 
@@ -7,7 +10,33 @@ public class WholeGameTests
     private sealed class ResultScreen : NullScreenManager, IScreenManager
     {
         public GameResult? Result { get; private set; }
+        public int Summaries { get; private set; }
         void IScreenManager.ShowGameResult(GameResult result, GameState game) => Result = result;
+        void IScreenManager.ShowTurnSummary(TurnSummaryData data) => Summaries++;
+    }
+
+    [Fact]
+    public void AnAcademyThinkerThatDrawsTheLastCardEndsTheGameBeforeCleanup()
+    {
+        var game = Table.Game();
+        var leader = game.Players[0];
+        Table.Build(game, leader, CardName.Academy);
+        leader.Hand.AddRange([Table.C(CardName.Dock), Table.C(CardName.Bar)]);
+        game.Deck.RemoveRange(0, game.Deck.Count - 1);
+        var thinker = new Queue<string>(["Take a Jack", "Draw"]);
+        var screen = new Screen(fresh =>
+            fresh.Contains("you are the Leader") ? Regex.Match(fresh, @"(\d+)\. Lead with Dock").Groups[1].Value
+            : fresh.Contains("the Role is") ? "0"
+            : fresh.Contains("Thinker action") ? Regex.Match(fresh, @"(\d+)\. " + thinker.Dequeue()).Groups[1].Value
+            : Regex.Match(fresh, @"(\d+)\. Lay Foundation: Bar").Groups[1].Value);
+        var results = new ResultScreen();
+
+        new GameLoop(game, new TurnManager(game), new ActionDispatcher(), new EngineGameInput(new InputHandler(screen, screen.Output), new PlainLabelFormatter()), results).Run();
+
+        Assert.Equal(GameEndReason.DeckExhausted, game.EndReason);
+        Assert.Empty(thinker);
+        Assert.Equal(0, results.Summaries);
+        Assert.NotNull(results.Result);
     }
 
     [Theory]
