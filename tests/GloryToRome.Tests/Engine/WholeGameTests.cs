@@ -2,6 +2,7 @@ using System.Text.RegularExpressions;
 using GloryToRome.Console;
 using GloryToRome.Engine.Models;
 using GloryToRome.Tests.Console;
+using static GloryToRome.Tests.Engine.Table;
 
 namespace GloryToRome.Tests.Engine;
 
@@ -18,10 +19,10 @@ public class WholeGameTests
     [Fact]
     public void AnAcademyThinkerThatDrawsTheLastCardEndsTheGameBeforeCleanup()
     {
-        var game = Table.Game();
+        var game = Game();
         var leader = game.Players[0];
-        Table.Build(game, leader, CardName.Academy);
-        leader.Hand.AddRange([Table.C(CardName.Dock), Table.C(CardName.Bar)]);
+        Build(game, leader, CardName.Academy);
+        leader.Hand.AddRange([C(CardName.Dock), C(CardName.Bar)]);
         game.Deck.RemoveRange(0, game.Deck.Count - 1);
         var thinker = new Queue<string>(["Take a Jack", "Draw"]);
         var screen = new Screen(fresh =>
