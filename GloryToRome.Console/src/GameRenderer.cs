@@ -59,11 +59,10 @@ public static class GameRenderer
         var edition = view.Version == GameVersion.Republic
             ? "Republic Edition" : "Imperium Edition";
         var line1 = $"GLORY TO ROME {ConsoleColour.Dash} {edition}    Turn: {view.TurnNumber}";
-        // Holds the leader's player entry, not a name; the name is read from it below.
-        var leaderName = view.Players[view.LeaderIndex];
+        var leader = view.Players[view.LeaderIndex];
         var leaderRoleColoured = view.LedRole is { } role
             ? ConsoleColour.ForRole(role, role.ToString()) : ConsoleColour.Dash;
-        var line2 = $"Leader: {ConsoleColour.Bold(leaderName.Name)}     Role: {leaderRoleColoured}";
+        var line2 = $"Leader: {ConsoleColour.Bold(leader.Name)}     Role: {leaderRoleColoured}";
 
         // The box widens to the longer of the two lines, but never below 54 columns.
         var width = MeasureWidth(MinHeaderInnerWidth, line1, line2);
@@ -89,7 +88,7 @@ public static class GameRenderer
             return "Pool: (empty)";
 
         // Jacks have no role or material, so they are counted apart and listed first.
-        var jackCount = pool.Where(c => c.IsJack).ToList();
+        var jacks = pool.Where(c => c.IsJack).ToList();
         var standardGroups = pool.Where(c => !c.IsJack)
             .GroupBy(c => (Role: c.Name.Value.GetRole(), Material: c.Name.Value.GetMaterial()))
             .OrderBy(g => g.Key.Role.ToString())
@@ -97,8 +96,8 @@ public static class GameRenderer
             .ToList();
 
         var groups = new List<string>();
-        if (jackCount.Count > 0)
-            groups.Add($"{ConsoleColour.Jack("Jack")} {ConsoleColour.Times} {jackCount.Count}");
+        if (jacks.Count > 0)
+            groups.Add($"{ConsoleColour.Jack("Jack")} {ConsoleColour.Times} {jacks.Count}");
 
         foreach (var group in standardGroups)
         {
