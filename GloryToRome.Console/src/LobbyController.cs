@@ -166,7 +166,7 @@ public sealed class LobbyController
 
         // This is only a local check for the minimum; the server decides the upper limit and
         // reports NotEnoughPlayers.
-        if (_lobby.Seats.Count < 2)
+        if (_lobby.Seats.Count < LobbyRenderer.MinPlayers)
         {
             _out.WriteLine(
                 "    Need at least 2 players to start.");

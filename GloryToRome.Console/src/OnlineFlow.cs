@@ -9,7 +9,7 @@ using GloryToRome.Engine.Protocol;
 namespace GloryToRome.Console
 {
     /// <summary>
-    /// Host / join a network game from the terminal client (#17, #18).
+    /// Host / join a network game from the terminal client.
     ///
     /// Connects through an <see cref="IServerConnection"/>, runs the lobby
     /// via a <see cref="LobbyController"/> while a <see cref="LobbyInputPump"/>
@@ -60,10 +60,9 @@ namespace GloryToRome.Console
 
             RunOnline(conn =>
             {
-                // The leading 1 is passed exactly as it appears in JoinRoomRequest, and the final
-                // flag is always false from this client.
+                // The final flag is always false from this client.
                 CreateRoomRequest request = new CreateRoomRequest(
-                    1,
+                    ProtocolInfo.Version,
                     name,
                     version,
                     buildingPowers,
@@ -92,7 +91,7 @@ namespace GloryToRome.Console
             RunOnline(conn =>
             {
                 JoinRoomRequest request = new JoinRoomRequest(
-                    1,
+                    ProtocolInfo.Version,
                     code,
                     name);
 

@@ -65,7 +65,7 @@ public sealed class SignalRServerConnection : IServerConnection
 			{
 				try
 				{
-					result = await _connection.InvokeAsync<RejoinResult>("Rejoin", new RejoinRequest(1, token));
+					result = await _connection.InvokeAsync<RejoinResult>("Rejoin", new RejoinRequest(ProtocolInfo.Version, token));
 				}
 				catch
 				{
