@@ -65,7 +65,7 @@ public static class ScoreCalculator
         {
             var influenceVp = player.Influence;
             var vaultVp = vaultScores[player.PlayerIndex].TotalValue;
-            var merchantBonusVp = merchantBonuses.Count(kvp => kvp.Value == player.PlayerIndex) * 3;
+            var merchantBonusVp = merchantBonuses.Count(kvp => kvp.Value == player.PlayerIndex) * MerchantBonus.Value;
             var buildingBonusVp = BuildingVpScorer.Calculate(player, game, isTrainingGame);
 
             return new PlayerScore
