@@ -43,7 +43,7 @@ public class BuildingPowerManager
         {
             // Only a completed structure can switch on Marble Foundations; an incomplete one never
             // does, even if it would count as marble.
-            if (s.IsComplete && _powers.TryGetValue(s.Name, out var mP) && mP.ActivatesOnMarbleFoundation(player))
+            if (s.IsComplete && _powers.TryGetValue(s.Name, out var power) && power.ActivatesOnMarbleFoundation(player))
             {
                 marbleFoundationsActive = true;
                 // One activating structure is enough, so later ones need not be checked.

@@ -192,12 +192,12 @@ public class EngineGameInput : IGameInput
     private ActionContext GetPatronContext(GameState game, PlayerState player, int? actionBudget = null, bool allowSkipRemaining = false)
     {
         int maxClients = game.Powers.GetMaxClientele(player);
-        bool clienteteFull = player.Clientele.Count >= maxClients;
+        bool clienteleFull = player.Clientele.Count >= maxClients;
         bool canBarHire = game.Powers.CanDrawPatronFromDeck(player) && game.Deck.Count > 0;
 
         var options = new List<(string, Func<ActionContext>)>();
 
-        if (!clienteteFull)
+        if (!clienteleFull)
         {
             var poolClients = game.Pool.Where(c => !c.IsJack).GroupBy(c => c.Name!.Value.GetRole());
             foreach (var roleGroup in poolClients)
@@ -223,7 +223,7 @@ public class EngineGameInput : IGameInput
 
         if (game.Powers.CanDrawPatronFromDeck(player))
         {
-            if (clienteteFull)
+            if (clienteleFull)
                 NotePowerUnavailable(CardName.Bar, "clientele full - no deck hire this action.");
             else if (game.Deck.Count == 0)
                 NotePowerUnavailable(CardName.Bar, "deck empty - no deck hire this action.");

@@ -76,8 +76,8 @@ public class GameLoop
         // ── Leader decision ──────────────────────────────────────────────
         _screenManager.PlayerHandoff(leader.Name, _game.ActionLog);
         _screenManager.ShowPlayerView(_game, leader, TurnPhase.LeaderDecision);
-        var (choice, cards, jokerRole, playKind) = _input.GetLeaderDecision(_game, leader);
-        _turnManager.RecordLeaderChoice(choice, cards, jokerRole, playKind);
+        var (choice, cards, role, playKind) = _input.GetLeaderDecision(_game, leader);
+        _turnManager.RecordLeaderChoice(choice, cards, role, playKind);
 
         if (choice == LeaderChoice.Think)
         {
@@ -202,13 +202,13 @@ public class GameLoop
         _turnManager.AdvanceAction();
         // When the out-of-town single-action power applies, laying an out-of-town foundation costs
         // only the one advance above.
-        var skipOogAdvance = context.UseOutOfTownSingleAction
+        var skipOutOfTownAdvance = context.UseOutOfTownSingleAction
             && _game.Powers.AllowSingleActionOutOfTown(actionPlayer);
         // An out-of-town foundation normally uses up a second action; the phase check keeps the
         // second advance from going past the end of the action phase.
         if (context.BuildMode == BuildMode.LayFoundation
             && context.IsOutOfTownSite
-            && !skipOogAdvance
+            && !skipOutOfTownAdvance
             && _turnManager.State.Phase == TurnPhase.ActionPhase)
             _turnManager.AdvanceAction();
 

@@ -57,12 +57,12 @@ public class TurnManager
 
         var leader = _gameState.Players[_gameState.LeaderIndex];
         CardPlayValidator.ValidateCardsInHand(cards, leader);
-        var usePalace = _gameState.Powers.AllowPalaceMultiCardPlay(leader);
-        var useUnrestrictedArch = _gameState.Powers.AllowsAnyCardForArchitect(leader);
-        var useFlexAction = _gameState.Powers.AllowsReducedPetitionCount(leader);
+        var palaceAllowed = _gameState.Powers.AllowPalaceMultiCardPlay(leader);
+        var craneAllowed = _gameState.Powers.AllowsAnyCardForArchitect(leader);
+        var circusAllowed = _gameState.Powers.AllowsReducedPetitionCount(leader);
         // Palace, Crane and Circus flags are read before validation because they widen which card
         // combinations count as a legal lead.
-        State.LedRole = CardPlayValidator.ValidateAndResolveLead(cards, role, _gameState.Version, kind, usePalace, useUnrestrictedArch, useFlexAction);
+        State.LedRole = CardPlayValidator.ValidateAndResolveLead(cards, role, _gameState.Version, kind, palaceAllowed, craneAllowed, circusAllowed);
 
         _gameState.CurrentLedRole = State.LedRole;
 
@@ -101,10 +101,10 @@ public class TurnManager
 
             var follower = _gameState.Players[playerIndex];
             CardPlayValidator.ValidateCardsInHand(cards, follower);
-            var usePalace = _gameState.Powers.AllowPalaceMultiCardPlay(follower);
-            var useUnrestrictedArch = _gameState.Powers.AllowsAnyCardForArchitect(follower);
-            var useFlexAction = _gameState.Powers.AllowsReducedPetitionCount(follower);
-            CardPlayValidator.ValidateAndResolveFollow(cards, State.LedRole!.Value, _gameState.Version, kind, usePalace, useUnrestrictedArch, useFlexAction);
+            var palaceAllowed = _gameState.Powers.AllowPalaceMultiCardPlay(follower);
+            var craneAllowed = _gameState.Powers.AllowsAnyCardForArchitect(follower);
+            var circusAllowed = _gameState.Powers.AllowsReducedPetitionCount(follower);
+            CardPlayValidator.ValidateAndResolveFollow(cards, State.LedRole!.Value, _gameState.Version, kind, palaceAllowed, craneAllowed, circusAllowed);
 
             foreach (var card in cards)
             {
@@ -124,7 +124,7 @@ public class TurnManager
 
             // The first player in queue order with a positive count acts first. If nobody has any
             // action, the turn goes straight to cleanup.
-            var nextActionIndex = State.ActionQueue.FindIndex(entry => entry.Item2 > 0);
+            var nextActionIndex = State.ActionQueue.FindIndex(entry => entry.Count > 0);
             if (nextActionIndex < 0)
             {
                 State.Phase = TurnPhase.Cleanup;
@@ -219,16 +219,16 @@ public class TurnManager
 
         var entry = State.ActionQueue[State.ActionQueueIndex];
         var player = _gameState.Players[entry.PlayerIndex];
-        int completedActions = _gameState.Powers.GetActionCount(player, State.LedRole!.Value, entry.BaseAction);
+        int recalculatedActions = _gameState.Powers.GetActionCount(player, State.LedRole!.Value, entry.BaseAction);
 
         // If the powers now grant more actions than were initially granted,
         // give the player the extra actions immediately.
-        int extraActions = completedActions - entry.InitialAction;
+        int extraActions = recalculatedActions - entry.InitialAction;
         if (extraActions > 0)
         {
             // InitialAction is raised to the new total so that calling this again does not grant
             // the same extra actions twice.
-            State.ActionQueue[State.ActionQueueIndex] = (entry.PlayerIndex, entry.Count + extraActions, entry.BaseAction, completedActions);
+            State.ActionQueue[State.ActionQueueIndex] = (entry.PlayerIndex, entry.Count + extraActions, entry.BaseAction, recalculatedActions);
         }
     }
 

@@ -49,7 +49,7 @@ public static class LegionaryResolver
             poolResults.Add(new PoolLegionaryResult(mat, drew));
         }
 
-        var allAll = game.Powers.CanDemandAllOpponents(player);
+        var targetAllOpponents = game.Powers.CanDemandAllOpponents(player);
         var neighborResults = new List<NeighborLegionaryResult>();
         foreach (var t in targets)
         {
@@ -77,7 +77,7 @@ public static class LegionaryResolver
 
         game.LastLegionaryResolution = new LegionaryResolution(
             demandedMaterials,
-            allAll,
+            targetAllOpponents,
             poolResults,
             neighborResults);
         return ActionResult.Performed;

@@ -26,9 +26,9 @@ public class FoundryPower : IBuildingPower
         {
             if (game.IsGameOver)
                 break;
-            if (!game.CompletionBonusContexts.TryDequeue(out var func))
+            if (!game.CompletionBonusContexts.TryDequeue(out var contextFactory))
                 break;
-            worker.Execute(game, player, func());
+            worker.Execute(game, player, contextFactory());
         }
     }
 }

@@ -24,9 +24,9 @@ public class GardenPower : IBuildingPower
         {
             if (game.IsGameOver)
                 break;
-            if (!game.CompletionBonusContexts.TryDequeue(out var func))
+            if (!game.CompletionBonusContexts.TryDequeue(out var contextFactory))
                 break;
-            patron.Execute(game, player, func());
+            patron.Execute(game, player, contextFactory());
         }
     }
 }

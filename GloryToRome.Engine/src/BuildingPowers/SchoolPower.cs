@@ -24,12 +24,12 @@ public class SchoolPower : IBuildingPower
         {
             if (game.IsGameOver)
                 break;
-            if (!game.CompletionBonusContexts.TryDequeue(out var func))
+            if (!game.CompletionBonusContexts.TryDequeue(out var contextFactory))
                 break;
 
             // Each queued factory is called once, and a context without a Thinker option still
             // uses up one bonus slot.
-            var completionContext = func();
+            var completionContext = contextFactory();
             if (completionContext.ThinkerBonusOption.HasValue)
             {
                 // Before-hooks run first, so Latrine or Vomitorium discards happen before the

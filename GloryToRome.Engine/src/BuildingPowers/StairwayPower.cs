@@ -18,12 +18,12 @@ public class StairwayPower : IBuildingPower
     {
         if (game.IsGameOver)
             return;
-        if (!game.StairwayContexts.TryDequeue(out var func))
+        if (!game.StairwayContexts.TryDequeue(out var contextFactory))
             return;
 
         // The factory runs only after the game-over check, so no decision is asked for once the
         // game has ended.
-        var context = func();
+        var context = contextFactory();
         // A null card means the player declined, and the context is still consumed.
         if (context.ChosenCard == null)
             return;
