@@ -25,11 +25,11 @@ public class GameState
     /// <summary>Thinker discard contexts queued from non-current-player completions.</summary>
     public Queue<ActionContext> ThinkerDiscardContexts { get; } = new();
     /// <summary>Bath ×2 action role+budget contexts queued from non-current-player Bath completions.</summary>
-    public Queue<System.Func<Card, ActionContext>> BathActionContexts { get; } = new();
+    public Queue<Func<Card, ActionContext>> BathActionContexts { get; } = new();
     /// <summary>Prison +3 Jacks role+budget contexts queued from non-current-player Prison completions.</summary>
     public Queue<ActionContext> PrisonCompletionContexts { get; } = new();
     /// <summary>Stairway of Honour ×2 follow action contexts queued from non-current-player completions.</summary>
-    public Queue<System.Func<ActionContext>> StairwayContexts { get; } = new();
+    public Queue<Func<ActionContext>> StairwayContexts { get; } = new();
     /// <summary>Sewer Stockpile liquidate decisions queued from non-current-player completions.
     /// Each entry is the list of ALL opponents' stockpile cards (deduplicated) that the completer may pile.</summary>
     public Queue<List<Card>> SewerStockpileDecisions { get; } = new();

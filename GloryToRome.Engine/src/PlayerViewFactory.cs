@@ -36,7 +36,7 @@ public static class PlayerViewFactory
     /// <summary>
     /// One entry per material, in enum order, with both in-town and out-of-town counts.
     /// </summary>
-    private static System.Collections.Generic.List<SiteCountsView> BuildSites(GameState game)
+    private static List<SiteCountsView> BuildSites(GameState game)
     {
         return Enum.GetValues<Material>().Select(m => new SiteCountsView(
             m,

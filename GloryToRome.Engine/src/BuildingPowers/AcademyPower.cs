@@ -3,7 +3,7 @@ namespace GloryToRome.Engine.Models.BuildingPowers;
 /// <summary>
 /// Records the player's index when they take a craftsman action.
 /// </summary>
-public class AcademyPower : GloryToRome.Engine.Models.IBuildingPower
+public class AcademyPower : IBuildingPower
 {
     public CardName Building => CardName.Academy;
 

@@ -1,6 +1,8 @@
+using GloryToRome.Engine.Models.Actions;
+
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class AmphitheatrePower : GloryToRome.Engine.Models.IBuildingPower
+public class AmphitheatrePower : IBuildingPower
 {
     public CardName Building => CardName.Amphitheatre;
     public Role? CompletionBonusRole => Role.Craftsman;
@@ -15,7 +17,7 @@ public class AmphitheatrePower : GloryToRome.Engine.Models.IBuildingPower
         // Up to Influence craftsman actions run, stopping early when the game ends or when no
         // queued context remains.
         var eligibleClientsCount = player.Influence;
-        var craftsman = new GloryToRome.Engine.Models.Actions.CraftsmanAction();
+        var craftsman = new CraftsmanAction();
 
         for (int i = 0; i < eligibleClientsCount; i++)
         {

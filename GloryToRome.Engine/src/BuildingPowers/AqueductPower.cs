@@ -1,6 +1,6 @@
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class AqueductPower : GloryToRome.Engine.Models.IBuildingPower
+public class AqueductPower : IBuildingPower
 {
     public CardName Building => CardName.Aqueduct;
 

@@ -1,6 +1,6 @@
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class ArchwayPower : GloryToRome.Engine.Models.IBuildingPower
+public class ArchwayPower : IBuildingPower
 {
     public CardName Building => CardName.Archway;
 

@@ -1,6 +1,6 @@
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class AtriumPower : GloryToRome.Engine.Models.IBuildingPower
+public class AtriumPower : IBuildingPower
 {
     public CardName Building => CardName.Atrium;
 

@@ -1,6 +1,6 @@
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class BarPower : GloryToRome.Engine.Models.IBuildingPower
+public class BarPower : IBuildingPower
 {
     public CardName Building => CardName.Bar;
 

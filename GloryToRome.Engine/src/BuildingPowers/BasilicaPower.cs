@@ -1,6 +1,6 @@
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class BasilicaPower : GloryToRome.Engine.Models.IBuildingPower
+public class BasilicaPower : IBuildingPower
 {
     public CardName Building => CardName.Basilica;
 

@@ -1,8 +1,9 @@
 using System;
+using GloryToRome.Engine.Models.Actions;
 
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class BathPower : GloryToRome.Engine.Models.IBuildingPower
+public class BathPower : IBuildingPower
 {
     public CardName Building => CardName.Bath;
 
@@ -22,12 +23,12 @@ public class BathPower : GloryToRome.Engine.Models.IBuildingPower
 
         switch (role)
         {
-            case Role.Patron:     new GloryToRome.Engine.Models.Actions.PatronAction().Execute(game, player, context); break;
-            case Role.Laborer:    new GloryToRome.Engine.Models.Actions.LaborerAction().Execute(game, player, context); break;
-            case Role.Craftsman:  new GloryToRome.Engine.Models.Actions.CraftsmanAction().Execute(game, player, context); break;
-            case Role.Architect:  new GloryToRome.Engine.Models.Actions.ArchitectAction().Execute(game, player, context); break;
-            case Role.Merchant:   new GloryToRome.Engine.Models.Actions.MerchantAction().Execute(game, player, context); break;
-            case Role.Legionary:  new GloryToRome.Engine.Models.Actions.LegionaryAction().Execute(game, player, context); break;
+            case Role.Patron:     new PatronAction().Execute(game, player, context); break;
+            case Role.Laborer:    new LaborerAction().Execute(game, player, context); break;
+            case Role.Craftsman:  new CraftsmanAction().Execute(game, player, context); break;
+            case Role.Architect:  new ArchitectAction().Execute(game, player, context); break;
+            case Role.Merchant:   new MerchantAction().Execute(game, player, context); break;
+            case Role.Legionary:  new LegionaryAction().Execute(game, player, context); break;
             // A role outside the six handled ones throws rather than being silently ignored.
             default:              throw new ArgumentOutOfRangeException(nameof(client), role, "Unknown role.");
         }

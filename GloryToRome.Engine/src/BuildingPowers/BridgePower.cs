@@ -1,6 +1,6 @@
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class BridgePower : GloryToRome.Engine.Models.IBuildingPower
+public class BridgePower : IBuildingPower
 {
     public CardName Building => CardName.Bridge;
 

@@ -1,6 +1,6 @@
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class CircusMaximusPower : GloryToRome.Engine.Models.IBuildingPower
+public class CircusMaximusPower : IBuildingPower
 {
     public CardName Building => CardName.CircusMaximus;
 

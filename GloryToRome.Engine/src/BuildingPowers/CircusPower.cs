@@ -1,6 +1,6 @@
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class CircusPower : GloryToRome.Engine.Models.IBuildingPower
+public class CircusPower : IBuildingPower
 {
     public CardName Building => CardName.Circus;
 

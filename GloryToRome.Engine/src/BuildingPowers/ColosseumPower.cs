@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using GloryToRome.Engine.Models.Actions;
 
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class ColosseumPower : GloryToRome.Engine.Models.IBuildingPower
+public class ColosseumPower : IBuildingPower
 {
     public CardName Building => CardName.Colosseum;
 
@@ -17,7 +18,7 @@ public class ColosseumPower : GloryToRome.Engine.Models.IBuildingPower
 
         if (!game.ColosseumContexts.TryDequeue(out var context)) return;
 
-        var targets = GloryToRome.Engine.Models.Actions.LegionaryResolver.GetTargets(game, player);
+        var targets = LegionaryResolver.GetTargets(game, player);
 
         foreach (var target in targets)
         {
@@ -30,7 +31,7 @@ public class ColosseumPower : GloryToRome.Engine.Models.IBuildingPower
                     // as an invalid choice.
                     if (!game.LastLegionaryDemands.Contains(material))
                     {
-                        throw new System.InvalidOperationException($"Seized client material {material} does not match any demanded material.");
+                        throw new InvalidOperationException($"Seized client material {material} does not match any demanded material.");
                     }
 
                     int maxVault = game.Powers.GetMaxVault(player);
@@ -39,7 +40,7 @@ public class ColosseumPower : GloryToRome.Engine.Models.IBuildingPower
                     if (player.Vault.Count < maxVault)
                     {
                         if (!target.Clientele.Remove(client))
-                            throw new System.InvalidOperationException($"Client {client} is not in {target.Name}'s clientele.");
+                            throw new InvalidOperationException($"Client {client} is not in {target.Name}'s clientele.");
                         player.AddToVault(client);
                         // Losing a legionary client costs the target one remaining action in the
                         // shared queue. An entry already at zero is left unchanged.

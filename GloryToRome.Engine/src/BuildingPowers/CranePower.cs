@@ -1,6 +1,6 @@
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class CranePower : GloryToRome.Engine.Models.IBuildingPower
+public class CranePower : IBuildingPower
 {
     public CardName Building => CardName.Crane;
 

@@ -1,6 +1,6 @@
 namespace GloryToRome.Engine.Models.BuildingPowers;
 
-public class DockPower : GloryToRome.Engine.Models.IBuildingPower
+public class DockPower : IBuildingPower
 {
     public CardName Building => CardName.Dock;
 
