@@ -22,19 +22,18 @@ public class EngineGameInput : IGameInput
 
         foreach (var card in leader.Hand)
         {
-            var thisCard = card;
-            if (thisCard.IsJack)
+            if (card.IsJack)
             {
                 options.Add(("Lead with a " + _fmt.Jack("Jack") + " (choose Role)", () =>
                 {
                     var chosen = PickRole("Choose the role to lead:");
-                    return (LeaderChoice.Lead, new List<Card> { thisCard }, chosen, PlayKind.Single);
+                    return (LeaderChoice.Lead, new List<Card> { card }, chosen, PlayKind.Single);
                 }));
             }
             else
             {
-                options.Add(($"Lead with {CardLabel(thisCard.Name!.Value)} [{RoleLabel(thisCard.Name!.Value.GetRole())}]", () =>
-                    (LeaderChoice.Lead, new List<Card> { thisCard }, (Role?)null, PlayKind.Single)));
+                options.Add(($"Lead with {CardLabel(card.Name!.Value)} [{RoleLabel(card.Name!.Value.GetRole())}]", () =>
+                    (LeaderChoice.Lead, new List<Card> { card }, (Role?)null, PlayKind.Single)));
             }
         }
 
@@ -45,9 +44,8 @@ public class EngineGameInput : IGameInput
             var nonArchCards = leader.Hand.Where(c => !c.IsJack && c.Name!.Value.GetRole() != Role.Architect);
             foreach (var card in nonArchCards)
             {
-                var thisCard = card;
-                options.Add(($"Lead Architect with {CardLabel(thisCard.Name!.Value)} [{RoleLabel(thisCard.Name!.Value.GetRole())}] ({PowerName(CardName.Crane)})",
-                    () => (LeaderChoice.Lead, new List<Card> { thisCard }, (Role?)Role.Architect, PlayKind.Single)));
+                options.Add(($"Lead Architect with {CardLabel(card.Name!.Value)} [{RoleLabel(card.Name!.Value.GetRole())}] ({PowerName(CardName.Crane)})",
+                    () => (LeaderChoice.Lead, new List<Card> { card }, (Role?)Role.Architect, PlayKind.Single)));
             }
         }
 
@@ -71,13 +69,10 @@ public class EngineGameInput : IGameInput
             var required = PetitionCount(game, leader);
             foreach (var (role, groupCards) in PetitionGroups(leader.Hand, required))
             {
-                var petitionRole = role;
-                var count = required;
-                var petitionCards = groupCards;
-                options.Add(($"Petition: play {count} {_fmt.Times} {RoleLabel(petitionRole)} cards as {_fmt.Jack("Jack")} (choose role)",
+                options.Add(($"Petition: play {required} {_fmt.Times} {RoleLabel(role)} cards as {_fmt.Jack("Jack")} (choose role)",
                     () =>
                     {
-                        var cards = PickPetitionCards(petitionCards, petitionRole, count);
+                        var cards = PickPetitionCards(groupCards, role, required);
                         var playAs = PickRole("Choose the role to play:");
                         return (LeaderChoice.Lead, cards, (Role?)playAs, PlayKind.Petition);
                     }));
@@ -102,16 +97,15 @@ public class EngineGameInput : IGameInput
 
         foreach (var card in player.Hand)
         {
-            var thisCard = card;
-            if (thisCard.IsJack)
+            if (card.IsJack)
             {
                 options.Add(("Follow with a " + _fmt.Jack("Jack"), () =>
-                    (FollowChoice.Follow, new List<Card> { thisCard }, PlayKind.Single)));
+                    (FollowChoice.Follow, new List<Card> { card }, PlayKind.Single)));
             }
-            else if (thisCard.Name!.Value.GetRole() == ledRole || (crane && ledRole == Role.Architect))
+            else if (card.Name!.Value.GetRole() == ledRole || (crane && ledRole == Role.Architect))
             {
-                options.Add(($"Follow with {CardLabel(thisCard.Name!.Value)} [{RoleLabel(thisCard.Name!.Value.GetRole())}]",
-                    () => (FollowChoice.Follow, new List<Card> { thisCard }, PlayKind.Single)));
+                options.Add(($"Follow with {CardLabel(card.Name!.Value)} [{RoleLabel(card.Name!.Value.GetRole())}]",
+                    () => (FollowChoice.Follow, new List<Card> { card }, PlayKind.Single)));
             }
         }
 
@@ -131,13 +125,10 @@ public class EngineGameInput : IGameInput
             var required = PetitionCount(game, player);
             foreach (var (role, groupCards) in PetitionGroups(player.Hand, required))
             {
-                var petitionRole = role;
-                var count = required;
-                var petitionCards = groupCards;
-                options.Add(($"Petition: play {count} {_fmt.Times} {RoleLabel(petitionRole)} cards as {_fmt.Jack("Jack")}",
+                options.Add(($"Petition: play {required} {_fmt.Times} {RoleLabel(role)} cards as {_fmt.Jack("Jack")}",
                     () =>
                     {
-                        var cards = PickPetitionCards(petitionCards, petitionRole, count);
+                        var cards = PickPetitionCards(groupCards, role, required);
                         return (FollowChoice.Follow, cards, PlayKind.Petition);
                     }));
             }
@@ -372,10 +363,9 @@ public class EngineGameInput : IGameInput
         {
             foreach (var card in player.Stockpile)
             {
-                var thisCard = card;
                 options.Add((
-                    "Vault " + MatLabel(thisCard.Name!.Value.GetMaterial()) + " from stockpile: " + CardLabel(thisCard),
-                    () => new ActionContext { ChosenCard = thisCard }));
+                    "Vault " + MatLabel(card.Name!.Value.GetMaterial()) + " from stockpile: " + CardLabel(card),
+                    () => new ActionContext { ChosenCard = card }));
             }
 
             if (game.Powers.CanDrawMerchantFromDeck(player) && game.Deck.Count > 0)
@@ -437,21 +427,19 @@ public class EngineGameInput : IGameInput
 
         foreach (var card in player.Hand.Where(c => !c.IsJack))
         {
-            var thisCard = card;
-            CardName cardName = thisCard.Name!.Value;
+            CardName cardName = card.Name!.Value;
             Material mat = cardName.GetMaterial();
 
             if (!player.HasFoundationOrStructure(cardName))
             {
                 if (game.Powers.AllowAnySiteMaterial(player, cardName))
                 {
-                    foreach (var siteMat in Enum.GetValues<Material>().Where(m => game.Sites.IsInTownAvailable(m)))
+                    foreach (var siteMaterial in Enum.GetValues<Material>().Where(m => game.Sites.IsInTownAvailable(m)))
                     {
-                        var siteMaterial = siteMat;
-                        options.Add(($"{PowerTag(CardName.Statue)} Lay Foundation: {CardLabel(thisCard)} on {MatLabel(siteMaterial)} site",
+                        options.Add(($"{PowerTag(CardName.Statue)} Lay Foundation: {CardLabel(card)} on {MatLabel(siteMaterial)} site",
                             () => new ActionContext
                             {
-                                ChosenCard = thisCard,
+                                ChosenCard = card,
                                 BuildMode = BuildMode.LayFoundation,
                                 OverrideSiteMaterial = siteMaterial
                             }));
@@ -459,8 +447,8 @@ public class EngineGameInput : IGameInput
                 }
                 else if (game.Sites.IsInTownAvailable(mat))
                 {
-                    options.Add(($"Lay Foundation: {CardLabel(thisCard)} (in-town {MatLabel(mat)} site)",
-                        () => new ActionContext { ChosenCard = thisCard, BuildMode = BuildMode.LayFoundation }));
+                    options.Add(($"Lay Foundation: {CardLabel(card)} (in-town {MatLabel(mat)} site)",
+                        () => new ActionContext { ChosenCard = card, BuildMode = BuildMode.LayFoundation }));
                 }
             }
         }
@@ -469,23 +457,21 @@ public class EngineGameInput : IGameInput
         bool towerSingleAction = game.Powers.AllowSingleActionOutOfTown(player);
         foreach (var card in player.Hand.Where(c => !c.IsJack))
         {
-            var thisCard = card;
-            CardName cardName = thisCard.Name!.Value;
+            CardName cardName = card.Name!.Value;
             Material mat = cardName.GetMaterial();
 
             if (!player.HasFoundationOrStructure(cardName))
             {
                 if (game.Powers.AllowAnySiteMaterial(player, cardName))
                 {
-                    foreach (var siteMat in Enum.GetValues<Material>().Where(m => game.Sites.IsOutOfTownAvailable(m)))
+                    foreach (var siteMaterial in Enum.GetValues<Material>().Where(m => game.Sites.IsOutOfTownAvailable(m)))
                     {
-                        var siteMaterial = siteMat;
                         if (towerSingleAction)
                         {
-                            options.Add(($"{PowerTag(CardName.Statue)} {PowerTag(CardName.Tower)} Lay Out-of-Town Foundation: {CardLabel(thisCard)} on {MatLabel(siteMaterial)} site (single action)",
+                            options.Add(($"{PowerTag(CardName.Statue)} {PowerTag(CardName.Tower)} Lay Out-of-Town Foundation: {CardLabel(card)} on {MatLabel(siteMaterial)} site (single action)",
                                 () => new ActionContext
                                 {
-                                    ChosenCard = thisCard,
+                                    ChosenCard = card,
                                     BuildMode = BuildMode.LayFoundation,
                                     IsOutOfTownSite = true,
                                     UseOutOfTownSingleAction = true,
@@ -494,10 +480,10 @@ public class EngineGameInput : IGameInput
                         }
                         else if (remaining >= 2)
                         {
-                            options.Add(($"{PowerTag(CardName.Statue)} Lay Out-of-Town Foundation: {CardLabel(thisCard)} on {MatLabel(siteMaterial)} site (uses 2 actions)",
+                            options.Add(($"{PowerTag(CardName.Statue)} Lay Out-of-Town Foundation: {CardLabel(card)} on {MatLabel(siteMaterial)} site (uses 2 actions)",
                                 () => new ActionContext
                                 {
-                                    ChosenCard = thisCard,
+                                    ChosenCard = card,
                                     BuildMode = BuildMode.LayFoundation,
                                     IsOutOfTownSite = true,
                                     OverrideSiteMaterial = siteMaterial
@@ -509,13 +495,13 @@ public class EngineGameInput : IGameInput
                 {
                     if (towerSingleAction)
                     {
-                        options.Add(($"{PowerTag(CardName.Tower)} Lay Out-of-Town Foundation: {CardLabel(thisCard)} (single action)",
-                            () => new ActionContext { ChosenCard = thisCard, BuildMode = BuildMode.LayFoundation, IsOutOfTownSite = true, UseOutOfTownSingleAction = true }));
+                        options.Add(($"{PowerTag(CardName.Tower)} Lay Out-of-Town Foundation: {CardLabel(card)} (single action)",
+                            () => new ActionContext { ChosenCard = card, BuildMode = BuildMode.LayFoundation, IsOutOfTownSite = true, UseOutOfTownSingleAction = true }));
                     }
                     else if (remaining >= 2)
                     {
-                        options.Add(($"Lay Out-of-Town Foundation: {CardLabel(thisCard)} (uses 2 actions)",
-                            () => new ActionContext { ChosenCard = thisCard, BuildMode = BuildMode.LayFoundation, IsOutOfTownSite = true }));
+                        options.Add(($"Lay Out-of-Town Foundation: {CardLabel(card)} (uses 2 actions)",
+                            () => new ActionContext { ChosenCard = card, BuildMode = BuildMode.LayFoundation, IsOutOfTownSite = true }));
                     }
                 }
             }
@@ -525,27 +511,25 @@ public class EngineGameInput : IGameInput
         {
             foreach (var card in player.Hand.Where(c => !c.IsJack))
             {
-                var thisCard = card;
-                var str = structure;
-                CardName cardName = thisCard.Name!.Value;
+                CardName cardName = card.Name!.Value;
                 var mat = cardName.GetMaterial();
-                if (mat == str.SiteMaterial || game.Powers.CanUseMaterial(player, thisCard, str))
+                if (mat == structure.SiteMaterial || game.Powers.CanUseMaterial(player, card, structure))
                 {
                     // A structure completes when it reaches its site value. For example, 2
                     // materials on a site of value 3 becomes 3 out of 3 with this card.
-                    bool completes = str.Materials.Count + 1 >= str.SiteValue;
-                    var completionSuffix = completes ? _fmt.Bold(" - completes it!") : $" ({str.Materials.Count}/{str.SiteValue} -> {str.Materials.Count + 1}/{str.SiteValue})";
-                    bool giveBonus = completes && (game.Powers.HasThinkerCompletionBonus(str.Name) || game.Powers.GetCompletionBonusRole(str.Name) != null);
-                    bool isPrison = completes && str.Name == CardName.Prison;
-                    var overridePrefix = PowerOverridePrefix(game, player, thisCard, str);
-                    options.Add(($"{overridePrefix}Add {MatLabel(mat)} to {StructLabel(str)}: {CardLabel(thisCard)}{completionSuffix}",
+                    bool completes = structure.Materials.Count + 1 >= structure.SiteValue;
+                    var completionSuffix = completes ? _fmt.Bold(" - completes it!") : $" ({structure.Materials.Count}/{structure.SiteValue} -> {structure.Materials.Count + 1}/{structure.SiteValue})";
+                    bool giveBonus = completes && (game.Powers.HasThinkerCompletionBonus(structure.Name) || game.Powers.GetCompletionBonusRole(structure.Name) != null);
+                    bool isPrison = completes && structure.Name == CardName.Prison;
+                    var overridePrefix = PowerOverridePrefix(game, player, card, structure);
+                    options.Add(($"{overridePrefix}Add {MatLabel(mat)} to {StructLabel(structure)}: {CardLabel(card)}{completionSuffix}",
                         () =>
                         {
                             // Bonus and Prison follow-ups are queued only when this option is
                             // picked, not when the menu is built.
-                            if (giveBonus) EnqueueCompletionBonuses(game, player, str);
+                            if (giveBonus) EnqueueCompletionBonuses(game, player, structure);
                             if (isPrison) EnqueuePrisonContext(game, player);
-                            return new ActionContext { ChosenCard = thisCard, BuildMode = BuildMode.AddMaterial, TargetStructure = str };
+                            return new ActionContext { ChosenCard = card, BuildMode = BuildMode.AddMaterial, TargetStructure = structure };
                         }));
                 }
             }
@@ -560,16 +544,14 @@ public class EngineGameInput : IGameInput
             {
                 foreach (var card in player.Hand.Where(c => !c.IsJack && c.Name!.Value.GetMaterial() == Material.Marble))
                 {
-                    var thisCard = card;
-                    var str = structure;
-                    bool giveBonus = game.Powers.HasThinkerCompletionBonus(str.Name) || game.Powers.GetCompletionBonusRole(str.Name) != null;
-                    bool isPrison = str.Name == CardName.Prison;
-                    options.Add(($"{PowerTag(CardName.Scriptorium)} Complete {StructLabel(str)} with {CardLabel(thisCard)}",
+                    bool giveBonus = game.Powers.HasThinkerCompletionBonus(structure.Name) || game.Powers.GetCompletionBonusRole(structure.Name) != null;
+                    bool isPrison = structure.Name == CardName.Prison;
+                    options.Add(($"{PowerTag(CardName.Scriptorium)} Complete {StructLabel(structure)} with {CardLabel(card)}",
                         () =>
                         {
-                            if (giveBonus) EnqueueCompletionBonuses(game, player, str);
+                            if (giveBonus) EnqueueCompletionBonuses(game, player, structure);
                             if (isPrison) EnqueuePrisonContext(game, player);
-                            return new ActionContext { ChosenCard = thisCard, BuildMode = BuildMode.AddMaterial, TargetStructure = str, UseScriptoriumCompletion = true };
+                            return new ActionContext { ChosenCard = card, BuildMode = BuildMode.AddMaterial, TargetStructure = structure, UseScriptoriumCompletion = true };
                         }));
                 }
             }
@@ -619,9 +601,8 @@ public class EngineGameInput : IGameInput
 
             if (anySite)
             {
-                foreach (var siteMat in Enum.GetValues<Material>().Where(m => game.Sites.IsInTownAvailable(m)))
+                foreach (var siteMaterial in Enum.GetValues<Material>().Where(m => game.Sites.IsInTownAvailable(m)))
                 {
-                    var siteMaterial = siteMat;
                     options.Add(($"{PowerTag(CardName.Statue)} Lay Foundation: {CardLabel(cardName)} on {MatLabel(siteMaterial)} site",
                         () => new ActionContext
                         {
@@ -641,9 +622,8 @@ public class EngineGameInput : IGameInput
             // Out-of-Town via Fountain
             if (anySite)
             {
-                foreach (var siteMat in Enum.GetValues<Material>().Where(m => game.Sites.IsOutOfTownAvailable(m)))
+                foreach (var siteMaterial in Enum.GetValues<Material>().Where(m => game.Sites.IsOutOfTownAvailable(m)))
                 {
-                    var siteMaterial = siteMat;
                     if (towerSingle)
                     {
                         options.Add(($"{PowerTag(CardName.Statue)} {PowerTag(CardName.Tower)} Lay Out-of-Town Foundation: {CardLabel(cardName)} on {MatLabel(siteMaterial)} site (single action)",
@@ -688,20 +668,19 @@ public class EngineGameInput : IGameInput
 
         foreach (var structure in player.GetIncompleteStructures())
         {
-            var str = structure;
-            if (mat == str.SiteMaterial || game.Powers.CanUseMaterial(player, drawn, str))
+            if (mat == structure.SiteMaterial || game.Powers.CanUseMaterial(player, drawn, structure))
             {
-                bool completes = str.Materials.Count + 1 >= str.SiteValue;
-                var completionSuffix = completes ? _fmt.Bold(" - completes it!") : $" ({str.Materials.Count}/{str.SiteValue} -> {str.Materials.Count + 1}/{str.SiteValue})";
-                bool hasBonus = completes && (game.Powers.HasThinkerCompletionBonus(str.Name) || game.Powers.GetCompletionBonusRole(str.Name) != null);
-                bool isPrison = completes && str.Name == CardName.Prison;
-                var overridePrefix = PowerOverridePrefix(game, player, drawn, str);
-                options.Add(($"{overridePrefix}Add {MatLabel(mat)} to {StructLabel(str)}: {CardLabel(cardName)}{completionSuffix}",
+                bool completes = structure.Materials.Count + 1 >= structure.SiteValue;
+                var completionSuffix = completes ? _fmt.Bold(" - completes it!") : $" ({structure.Materials.Count}/{structure.SiteValue} -> {structure.Materials.Count + 1}/{structure.SiteValue})";
+                bool hasBonus = completes && (game.Powers.HasThinkerCompletionBonus(structure.Name) || game.Powers.GetCompletionBonusRole(structure.Name) != null);
+                bool isPrison = completes && structure.Name == CardName.Prison;
+                var overridePrefix = PowerOverridePrefix(game, player, drawn, structure);
+                options.Add(($"{overridePrefix}Add {MatLabel(mat)} to {StructLabel(structure)}: {CardLabel(cardName)}{completionSuffix}",
                     () =>
                     {
-                        if (hasBonus) EnqueueCompletionBonuses(game, player, str);
+                        if (hasBonus) EnqueueCompletionBonuses(game, player, structure);
                         if (isPrison) EnqueuePrisonContext(game, player);
-                        return new ActionContext { DrawCraftsmanCardFromDeck = true, ChosenCard = drawn, BuildMode = BuildMode.AddMaterial, TargetStructure = str };
+                        return new ActionContext { DrawCraftsmanCardFromDeck = true, ChosenCard = drawn, BuildMode = BuildMode.AddMaterial, TargetStructure = structure };
                     }));
             }
         }
@@ -722,24 +701,22 @@ public class EngineGameInput : IGameInput
 
         foreach (var card in player.Hand.Where(c => !c.IsJack))
         {
-            var thisCard = card;
-            CardName cardName = thisCard.Name!.Value;
+            CardName cardName = card.Name!.Value;
             Material mat = cardName.GetMaterial();
             if (!player.HasFoundationOrStructure(cardName))
             {
                 if (game.Powers.AllowAnySiteMaterial(player, cardName))
                 {
-                    foreach (var siteMat in Enum.GetValues<Material>().Where(m => game.Sites.IsInTownAvailable(m)))
+                    foreach (var siteMaterial in Enum.GetValues<Material>().Where(m => game.Sites.IsInTownAvailable(m)))
                     {
-                        var siteMaterial = siteMat;
-                        options.Add(($"{PowerTag(CardName.Statue)} Lay Foundation: {CardLabel(thisCard)} on {MatLabel(siteMaterial)} site",
-                            () => new ActionContext { ChosenCard = thisCard, BuildMode = BuildMode.LayFoundation, OverrideSiteMaterial = siteMaterial }));
+                        options.Add(($"{PowerTag(CardName.Statue)} Lay Foundation: {CardLabel(card)} on {MatLabel(siteMaterial)} site",
+                            () => new ActionContext { ChosenCard = card, BuildMode = BuildMode.LayFoundation, OverrideSiteMaterial = siteMaterial }));
                     }
                 }
                 else if (game.Sites.IsInTownAvailable(mat))
                 {
-                    options.Add(($"Lay Foundation: {CardLabel(thisCard)} (in-town {MatLabel(mat)} site)",
-                        () => new ActionContext { ChosenCard = thisCard, BuildMode = BuildMode.LayFoundation }));
+                    options.Add(($"Lay Foundation: {CardLabel(card)} (in-town {MatLabel(mat)} site)",
+                        () => new ActionContext { ChosenCard = card, BuildMode = BuildMode.LayFoundation }));
                 }
             }
         }
@@ -747,22 +724,20 @@ public class EngineGameInput : IGameInput
         bool towerSingleAction = game.Powers.AllowSingleActionOutOfTown(player);
         foreach (var card in player.Hand.Where(c => !c.IsJack))
         {
-            var thisCard = card;
-            CardName cardName = thisCard.Name!.Value;
+            CardName cardName = card.Name!.Value;
             Material mat = cardName.GetMaterial();
             if (!player.HasFoundationOrStructure(cardName))
             {
                 if (game.Powers.AllowAnySiteMaterial(player, cardName))
                 {
-                    foreach (var siteMat in Enum.GetValues<Material>().Where(m => game.Sites.IsOutOfTownAvailable(m)))
+                    foreach (var siteMaterial in Enum.GetValues<Material>().Where(m => game.Sites.IsOutOfTownAvailable(m)))
                     {
-                        var siteMaterial = siteMat;
                         if (towerSingleAction)
                         {
-                            options.Add(($"{PowerTag(CardName.Statue)} {PowerTag(CardName.Tower)} Lay Out-of-Town Foundation: {CardLabel(thisCard)} on {MatLabel(siteMaterial)} site (single action)",
+                            options.Add(($"{PowerTag(CardName.Statue)} {PowerTag(CardName.Tower)} Lay Out-of-Town Foundation: {CardLabel(card)} on {MatLabel(siteMaterial)} site (single action)",
                                 () => new ActionContext
                                 {
-                                    ChosenCard = thisCard,
+                                    ChosenCard = card,
                                     BuildMode = BuildMode.LayFoundation,
                                     IsOutOfTownSite = true,
                                     UseOutOfTownSingleAction = true,
@@ -771,10 +746,10 @@ public class EngineGameInput : IGameInput
                         }
                         else if (remaining >= 2)
                         {
-                            options.Add(($"{PowerTag(CardName.Statue)} Lay Out-of-Town Foundation: {CardLabel(thisCard)} on {MatLabel(siteMaterial)} site (uses 2 actions)",
+                            options.Add(($"{PowerTag(CardName.Statue)} Lay Out-of-Town Foundation: {CardLabel(card)} on {MatLabel(siteMaterial)} site (uses 2 actions)",
                                 () => new ActionContext
                                 {
-                                    ChosenCard = thisCard,
+                                    ChosenCard = card,
                                     BuildMode = BuildMode.LayFoundation,
                                     IsOutOfTownSite = true,
                                     OverrideSiteMaterial = siteMaterial
@@ -786,13 +761,13 @@ public class EngineGameInput : IGameInput
                 {
                     if (towerSingleAction)
                     {
-                        options.Add(($"{PowerTag(CardName.Tower)} Lay Out-of-Town Foundation: {CardLabel(thisCard)} (single action)",
-                            () => new ActionContext { ChosenCard = thisCard, BuildMode = BuildMode.LayFoundation, IsOutOfTownSite = true, UseOutOfTownSingleAction = true }));
+                        options.Add(($"{PowerTag(CardName.Tower)} Lay Out-of-Town Foundation: {CardLabel(card)} (single action)",
+                            () => new ActionContext { ChosenCard = card, BuildMode = BuildMode.LayFoundation, IsOutOfTownSite = true, UseOutOfTownSingleAction = true }));
                     }
                     else if (remaining >= 2)
                     {
-                        options.Add(($"Lay Out-of-Town Foundation: {CardLabel(thisCard)} (uses 2 actions)",
-                            () => new ActionContext { ChosenCard = thisCard, BuildMode = BuildMode.LayFoundation, IsOutOfTownSite = true }));
+                        options.Add(($"Lay Out-of-Town Foundation: {CardLabel(card)} (uses 2 actions)",
+                            () => new ActionContext { ChosenCard = card, BuildMode = BuildMode.LayFoundation, IsOutOfTownSite = true }));
                     }
                 }
             }
@@ -807,30 +782,28 @@ public class EngineGameInput : IGameInput
         {
             foreach (var card in player.Stockpile)
             {
-                var thisCard = card;
-                var str = structure;
-                CardName cardName = thisCard.Name!.Value;
+                CardName cardName = card.Name!.Value;
                 var mat = cardName.GetMaterial();
-                if (mat == str.SiteMaterial || game.Powers.CanUseMaterial(player, thisCard, str))
+                if (mat == structure.SiteMaterial || game.Powers.CanUseMaterial(player, card, structure))
                 {
                     // With Villa, a single Architect material can complete the structure
                     // regardless of how many materials it already has.
-                    bool villaForces = game.Powers.ForcesCompletionOnArchitectMaterial(player, str);
-                    bool completes = villaForces || str.Materials.Count + 1 >= str.SiteValue;
+                    bool villaForces = game.Powers.ForcesCompletionOnArchitectMaterial(player, structure);
+                    bool completes = villaForces || structure.Materials.Count + 1 >= structure.SiteValue;
                     var completionSuffix = villaForces
                         ? " " + PowerTag(CardName.Villa) + _fmt.Bold(" completes it now!")
                         : completes
                             ? _fmt.Bold(" - completes it!")
-                            : $" ({str.Materials.Count}/{str.SiteValue} -> {str.Materials.Count + 1}/{str.SiteValue})";
-                    bool giveBonus = completes && (game.Powers.HasThinkerCompletionBonus(str.Name) || game.Powers.GetCompletionBonusRole(str.Name) != null);
-                    bool isPrison = completes && str.Name == CardName.Prison;
-                    var overridePrefix = PowerOverridePrefix(game, player, thisCard, str);
-                    options.Add(($"{overridePrefix}Add {MatLabel(mat)} to {StructLabel(str)}: {CardLabel(thisCard)} (stockpile){completionSuffix}",
+                            : $" ({structure.Materials.Count}/{structure.SiteValue} -> {structure.Materials.Count + 1}/{structure.SiteValue})";
+                    bool giveBonus = completes && (game.Powers.HasThinkerCompletionBonus(structure.Name) || game.Powers.GetCompletionBonusRole(structure.Name) != null);
+                    bool isPrison = completes && structure.Name == CardName.Prison;
+                    var overridePrefix = PowerOverridePrefix(game, player, card, structure);
+                    options.Add(($"{overridePrefix}Add {MatLabel(mat)} to {StructLabel(structure)}: {CardLabel(card)} (stockpile){completionSuffix}",
                         () =>
                         {
-                            if (giveBonus) EnqueueCompletionBonuses(game, player, str);
+                            if (giveBonus) EnqueueCompletionBonuses(game, player, structure);
                             if (isPrison) EnqueuePrisonContext(game, player);
-                            return new ActionContext { ChosenCard = thisCard, BuildMode = BuildMode.AddMaterial, TargetStructure = str };
+                            return new ActionContext { ChosenCard = card, BuildMode = BuildMode.AddMaterial, TargetStructure = structure };
                         }));
                 }
             }
@@ -841,11 +814,10 @@ public class EngineGameInput : IGameInput
                 foreach (var group in poolItems.GroupBy(c => c.Name!.Value.GetMaterial()))
                 {
                     var groupMat = group.Key;
-                    var str = structure;
-                    if (groupMat == str.SiteMaterial || game.Powers.CanUseMaterial(player, group.First(), str))
+                    if (groupMat == structure.SiteMaterial || game.Powers.CanUseMaterial(player, group.First(), structure))
                     {
-                        bool villaForces = game.Powers.ForcesCompletionOnArchitectMaterial(player, str);
-                        bool completes = villaForces || str.Materials.Count + 1 >= str.SiteValue;
+                        bool villaForces = game.Powers.ForcesCompletionOnArchitectMaterial(player, structure);
+                        bool completes = villaForces || structure.Materials.Count + 1 >= structure.SiteValue;
                         var completionSuffix = villaForces
                             ? " " + PowerTag(CardName.Villa) + _fmt.Bold(" completes it now!")
                             : completes
@@ -853,20 +825,20 @@ public class EngineGameInput : IGameInput
                                 : "";
                         int n = group.Count();
                         var countNote = n > 1 ? $" ({_fmt.Times}{n})" : "";
-                        bool giveBonus = completes && (game.Powers.HasThinkerCompletionBonus(str.Name) || game.Powers.GetCompletionBonusRole(str.Name) != null);
-                        bool isPrison = completes && str.Name == CardName.Prison;
-                        var overridePrefix = PowerOverridePrefix(game, player, group.First(), str);
+                        bool giveBonus = completes && (game.Powers.HasThinkerCompletionBonus(structure.Name) || game.Powers.GetCompletionBonusRole(structure.Name) != null);
+                        bool isPrison = completes && structure.Name == CardName.Prison;
+                        var overridePrefix = PowerOverridePrefix(game, player, group.First(), structure);
                         poolOptionAdded = true;
-                        options.Add(($"{PowerTag(CardName.Archway)} {overridePrefix}Add {MatLabel(groupMat)} to {StructLabel(str)} (pool){countNote}{completionSuffix}",
+                        options.Add(($"{PowerTag(CardName.Archway)} {overridePrefix}Add {MatLabel(groupMat)} to {StructLabel(structure)} (pool){countNote}{completionSuffix}",
                             () =>
                             {
-                                if (giveBonus) EnqueueCompletionBonuses(game, player, str);
+                                if (giveBonus) EnqueueCompletionBonuses(game, player, structure);
                                 if (isPrison) EnqueuePrisonContext(game, player);
                                 return new ActionContext
                                 {
                                     ChosenCard = group.First(),
                                     BuildMode = BuildMode.AddMaterial,
-                                    TargetStructure = str,
+                                    TargetStructure = structure,
                                     UsePoolForArchitectMaterial = true
                                 };
                             }));
@@ -882,16 +854,14 @@ public class EngineGameInput : IGameInput
             {
                 foreach (var card in player.Stockpile.Where(c => !c.IsJack && c.Name!.Value.GetMaterial() == Material.Marble))
                 {
-                    var thisCard = card;
-                    var str = structure;
-                    bool giveBonus = game.Powers.HasThinkerCompletionBonus(str.Name) || game.Powers.GetCompletionBonusRole(str.Name) != null;
-                    bool isPrison = str.Name == CardName.Prison;
-                    options.Add(($"{PowerTag(CardName.Scriptorium)} Complete {StructLabel(str)} with {CardLabel(thisCard)} (stockpile)",
+                    bool giveBonus = game.Powers.HasThinkerCompletionBonus(structure.Name) || game.Powers.GetCompletionBonusRole(structure.Name) != null;
+                    bool isPrison = structure.Name == CardName.Prison;
+                    options.Add(($"{PowerTag(CardName.Scriptorium)} Complete {StructLabel(structure)} with {CardLabel(card)} (stockpile)",
                         () =>
                         {
-                            if (giveBonus) EnqueueCompletionBonuses(game, player, str);
+                            if (giveBonus) EnqueueCompletionBonuses(game, player, structure);
                             if (isPrison) EnqueuePrisonContext(game, player);
-                            return new ActionContext { ChosenCard = thisCard, BuildMode = BuildMode.AddMaterial, TargetStructure = str, UseScriptoriumCompletion = true };
+                            return new ActionContext { ChosenCard = card, BuildMode = BuildMode.AddMaterial, TargetStructure = structure, UseScriptoriumCompletion = true };
                         }));
                 }
             }
@@ -1143,11 +1113,11 @@ public class EngineGameInput : IGameInput
     private string PowerName(CardName building) => _fmt.PowerName(building);
     private string PowerTag(CardName building) => _fmt.PowerTag(building);
 
-    private string PowerOverridePrefix(GameState game, PlayerState player, Card c, Structure str)
+    private string PowerOverridePrefix(GameState game, PlayerState player, Card card, Structure structure)
     {
         // No power tags are shown when the material already matches the site.
-        if (c.Name!.Value.GetMaterial() == str.SiteMaterial) return "";
-        return string.Concat(game.Powers.GetMaterialEnablingBuildings(player, c, str).Select(b => PowerTag(b) + " "));
+        if (card.Name!.Value.GetMaterial() == structure.SiteMaterial) return "";
+        return string.Concat(game.Powers.GetMaterialEnablingBuildings(player, card, structure).Select(b => PowerTag(b) + " "));
     }
 
     private void NotePowerUnavailable(CardName building, string reason) => _channel.Notice(PowerTag(building) + " " + reason);
