@@ -33,7 +33,7 @@ public class EngineGameInput : IGameInput
             else
             {
                 options.Add(($"Lead with {CardLabel(card.Name!.Value)} [{RoleLabel(card.Name!.Value.GetRole())}]", () =>
-                    (LeaderChoice.Lead, new List<Card> { card }, (Role?)null, PlayKind.Single)));
+                    (LeaderChoice.Lead, new List<Card> { card }, null, PlayKind.Single)));
             }
         }
 
@@ -45,7 +45,7 @@ public class EngineGameInput : IGameInput
             foreach (var card in nonArchCards)
             {
                 options.Add(($"Lead Architect with {CardLabel(card.Name!.Value)} [{RoleLabel(card.Name!.Value.GetRole())}] ({PowerName(CardName.Crane)})",
-                    () => (LeaderChoice.Lead, new List<Card> { card }, (Role?)Role.Architect, PlayKind.Single)));
+                    () => (LeaderChoice.Lead, new List<Card> { card }, Role.Architect, PlayKind.Single)));
             }
         }
 
@@ -60,7 +60,7 @@ public class EngineGameInput : IGameInput
                 {
                     var r = roleOption ?? PickRole("Choose the role to lead:");
                     var cards = PickPalaceCards(leader.Hand, r);
-                    return (LeaderChoice.Lead, cards, (Role?)r, PlayKind.Palace);
+                    return (LeaderChoice.Lead, cards, r, PlayKind.Palace);
                 }));
             }
         }
@@ -74,7 +74,7 @@ public class EngineGameInput : IGameInput
                     {
                         var cards = PickPetitionCards(groupCards, role, required);
                         var playAs = PickRole("Choose the role to play:");
-                        return (LeaderChoice.Lead, cards, (Role?)playAs, PlayKind.Petition);
+                        return (LeaderChoice.Lead, cards, playAs, PlayKind.Petition);
                     }));
             }
         }
@@ -83,7 +83,7 @@ public class EngineGameInput : IGameInput
         // how follow-up prompts such as picking a role happen only after the choice.
         return _channel.ChooseZeroBased(
             $"{_fmt.Bold(leader.Name)}, you are the Leader. Choose an action:",
-            options.Select(o => (o.Item1, o.Item2)).ToList())();
+            options)();
     }
 
     public (FollowChoice choice, List<Card>? cards, PlayKind kind) GetFollowDecision(GameState game, PlayerState player)
@@ -136,7 +136,7 @@ public class EngineGameInput : IGameInput
 
         return _channel.ChooseZeroBased(
             $"{player.Name}, the Role is {ledRole}. Choose:",
-            options.Select(o => (o.Item1, o.Item2)).ToList())();
+            options)();
     }
 
     public ThinkerOption GetThinkerOption(GameState game, PlayerState player)
@@ -151,10 +151,10 @@ public class EngineGameInput : IGameInput
         var options = ThinkerAction.GetOptions(game).Select(opt => opt switch
         {
             ThinkerOption.TakeJack =>
-                ((string)$"Take a {_fmt.Jack("Jack")} ({game.JackPile.Count} available)", opt),
+                ($"Take a {_fmt.Jack("Jack")} ({game.JackPile.Count} available)", opt),
             ThinkerOption.DrawFromDeck =>
                 player.CardsInHand < effectiveRefill
-                    ? ((string)$"Draw to hand size (draw {drawCount} card{(drawCount == 1 ? "" : "s")})", opt)
+                    ? ($"Draw to hand size (draw {drawCount} card{(drawCount == 1 ? "" : "s")})", opt)
                     : ("Draw 1 extra card (you're at hand size)", opt),
             _ => throw new InvalidOperationException($"Unknown ThinkerOption: {opt}")
         }).ToList();
@@ -227,7 +227,7 @@ public class EngineGameInput : IGameInput
 
         var ctx = _channel.ChooseOne(
             ActionPrompt(game, player, Role.Patron, actionBudget),
-            options.Select(o => (o.Item1, o.Item2)).ToList())();
+            options)();
 
         if (ctx.SkipAllRemaining) return ctx;
 
@@ -259,7 +259,7 @@ public class EngineGameInput : IGameInput
             {
                 var handClients = player.Hand
                     .Where(c => !c.IsJack && c != ctx.ChosenCard)
-                    .Select(c => ((string)$"{PowerTag(CardName.Aqueduct)} Hire {CardLabel(c)} [{RoleLabel(c.Name!.Value.GetRole())}] from hand", c))
+                    .Select(c => ($"{PowerTag(CardName.Aqueduct)} Hire {CardLabel(c)} [{RoleLabel(c.Name!.Value.GetRole())}] from hand", c))
                     .ToList();
                 if (handClients.Count > 0)
                 {
@@ -326,7 +326,7 @@ public class EngineGameInput : IGameInput
 
         var ctx = _channel.ChooseOne(
             ActionPrompt(game, player, Role.Laborer, actionBudget),
-            options.Select(o => (o.Item1, o.Item2)).ToList())();
+            options)();
 
         if (ctx.SkipAllRemaining) return ctx;
 
@@ -334,7 +334,7 @@ public class EngineGameInput : IGameInput
         {
             var handCards = player.Hand
                 .Where(c => !c.IsJack && c != ctx.ChosenCard)
-                .Select(c => ((string)$"{PowerTag(CardName.Dock)} Also stockpile {CardLabel(c)} [{MatLabel(c.Name!.Value.GetMaterial())}] from hand", c))
+                .Select(c => ($"{PowerTag(CardName.Dock)} Also stockpile {CardLabel(c)} [{MatLabel(c.Name!.Value.GetMaterial())}] from hand", c))
                 .ToList();
             if (handCards.Count > 0)
             {
@@ -386,7 +386,7 @@ public class EngineGameInput : IGameInput
 
         var ctx = _channel.ChooseOne(
             ActionPrompt(game, player, Role.Merchant, actionBudget),
-            options.Select(o => (o.Item1, o.Item2)).ToList())();
+            options)();
 
         // The vault count is checked again including this action's own vaulting, so Basilica
         // cannot add a card beyond the maximum.
@@ -403,7 +403,7 @@ public class EngineGameInput : IGameInput
             {
                 var handCards = player.Hand
                     .Where(c => !c.IsJack && c != ctx.ChosenCard)
-                    .Select(c => ((string)$"{PowerTag(CardName.Basilica)} Also vault {CardLabel(c)} [{MatLabel(c.Name!.Value.GetMaterial())}] from hand", c))
+                    .Select(c => ($"{PowerTag(CardName.Basilica)} Also vault {CardLabel(c)} [{MatLabel(c.Name!.Value.GetMaterial())}] from hand", c))
                     .ToList();
                 if (handCards.Count > 0)
                 {
@@ -576,7 +576,7 @@ public class EngineGameInput : IGameInput
 
         return _channel.ChooseOne(
             ActionPrompt(game, player, Role.Craftsman, actionBudget),
-            options.Select(o => (o.Item1, o.Item2)).ToList())();
+            options)();
     }
 
     /// <summary>
@@ -691,7 +691,7 @@ public class EngineGameInput : IGameInput
 
         return _channel.ChooseOne(
             $"{PowerTag(CardName.Fountain)} You drew {CardLabel(cardName)}. Choose what to do with it:",
-            options.Select(o => (o.Item1, o.Item2)).ToList())();
+            options)();
     }
 
     private ActionContext GetArchitectContext(GameState game, PlayerState player, int? actionBudget = null)
@@ -878,7 +878,7 @@ public class EngineGameInput : IGameInput
 
         var ctx = _channel.ChooseOne(
             ActionPrompt(game, player, Role.Architect, actionBudget),
-            options.Select(o => (o.Item1, o.Item2)).ToList())();
+            options)();
 
         // A Stairway context is queued after every Architect action, including a skipped one, and
         // the prompt is deferred until the queue is processed.
@@ -907,7 +907,7 @@ public class EngineGameInput : IGameInput
         {
             var optCard = _channel.ChooseOptional(
                 ActionPrompt(game, player, Role.Legionary, actionBudget) + "\nChoose a card to reveal as a demand:",
-                nonJackCards.Select(c => ((string)$"Reveal {CardLabel(c)} [{MatLabel(c.Name!.Value.GetMaterial())}]", c)).ToList(),
+                nonJackCards.Select(c => ($"Reveal {CardLabel(c)} [{MatLabel(c.Name!.Value.GetMaterial())}]", c)).ToList(),
                 "Skip this action");
             if (optCard == null) return new ActionContext();
             demandCards = [optCard];
@@ -918,7 +918,7 @@ public class EngineGameInput : IGameInput
                 return new ActionContext();
             demandCards = _channel.ChooseMultiple(
                 $"Choose 1 to {maxCards} card(s) to reveal as demands:",
-                nonJackCards.Select(c => ((string)(CardLabel(c) + " [" + MatLabel(c.Name!.Value.GetMaterial()) + "]"), c)).ToList(),
+                nonJackCards.Select(c => (CardLabel(c) + " [" + MatLabel(c.Name!.Value.GetMaterial()) + "]", c)).ToList(),
                 1, maxCards);
             var chosen = string.Join(", ", demandCards.Select(c => MatLabel(c.Name!.Value.GetMaterial())));
             _channel.PressEnter("Selected: " + chosen);
@@ -979,7 +979,7 @@ public class EngineGameInput : IGameInput
 
                 var seized = _channel.ChooseOptional(
                     $"[Colosseum] Seize a matching client from {victim.Name}?",
-                    stealableClients.Select(c => ((string)$"Seize {CardLabel(c)} [{RoleLabel(c.Name!.Value.GetRole())}] from {victim.Name}", c)).ToList(),
+                    stealableClients.Select(c => ($"Seize {CardLabel(c)} [{RoleLabel(c.Name!.Value.GetRole())}] from {victim.Name}", c)).ToList(),
                     "Skip / Pass");
                 seizures[neighborIndex] = seized;
                 if (seized != null) vaultOpenings--;
@@ -1001,7 +1001,7 @@ public class EngineGameInput : IGameInput
 
                 var chosen = _channel.ChooseOptional(
                     PowerTag(CardName.DomusAurea) + " Tear down a matching empty foundation of " + victim.Name + "?",
-                    emptyFoundations.Select(s => ((string)$"Tear down {StructLabel(s)} ({MatLabel(s.SiteMaterial)} foundation of {victim.Name})", s)).ToList(),
+                    emptyFoundations.Select(s => ($"Tear down {StructLabel(s)} ({MatLabel(s.SiteMaterial)} foundation of {victim.Name})", s)).ToList(),
                     "Skip / Pass");
                 teardowns[neighborIndex] = chosen;
             }
@@ -1032,10 +1032,10 @@ public class EngineGameInput : IGameInput
                 chosen = available.Take(maxSurrender).ToList();
             else if (maxSurrender == 1)
                 chosen = [_channel.ChooseOne($"{victim.Name}, choose which {MatLabel(material)} card to surrender from {zoneName}:",
-                    available.Select(c => ((string)(CardLabel(c) + " [" + MatLabel(material) + "]"), c)).ToList())];
+                    available.Select(c => (CardLabel(c) + " [" + MatLabel(material) + "]", c)).ToList())];
             else
                 chosen = _channel.ChooseMultiple($"{victim.Name}, choose {maxSurrender} {MatLabel(material)} cards to surrender from {zoneName}:",
-                    available.Select(c => ((string)(CardLabel(c) + " [" + MatLabel(material) + "]"), c)).ToList(), maxSurrender);
+                    available.Select(c => (CardLabel(c) + " [" + MatLabel(material) + "]", c)).ToList(), maxSurrender);
             result.AddRange(chosen);
         }
         return result;
@@ -1057,7 +1057,7 @@ public class EngineGameInput : IGameInput
         if (!vomitoriumDiscard && game.Powers.CanUseLatrinePreDiscard(player))
         {
             var latrineOptions = player.Hand.Where(c => !c.IsJack)
-                .Select(c => ((string)(CardLabel(c) + " [" + RoleLabel(c.Name!.Value.GetRole()) + "]"), c)).ToList();
+                .Select(c => (CardLabel(c) + " [" + RoleLabel(c.Name!.Value.GetRole()) + "]", c)).ToList();
             if (latrineOptions.Count > 0)
             {
                 latrineDiscard = _channel.ChooseOptional(
@@ -1123,7 +1123,7 @@ public class EngineGameInput : IGameInput
     private void NotePowerUnavailable(CardName building, string reason) => _channel.Notice(PowerTag(building) + " " + reason);
 
     private Role PickRole(string prompt) =>
-        _channel.ChooseOne(prompt, Enum.GetValues<Role>().Select(r => ((string)RoleLabel(r), r)).ToList());
+        _channel.ChooseOne(prompt, Enum.GetValues<Role>().Select(r => (RoleLabel(r), r)).ToList());
 
     private List<Card> PickPetitionCards(List<Card> available, Role role, int count)
     {
@@ -1131,7 +1131,7 @@ public class EngineGameInput : IGameInput
         if (available.Count == count) return available;
         return _channel.ChooseMultiple(
             $"Petition: choose {count} {RoleLabel(role)} cards to play:",
-            available.Select(c => ((string)(CardLabel(c) + " [" + RoleLabel(role) + "]"), c)).ToList(),
+            available.Select(c => (CardLabel(c) + " [" + RoleLabel(role) + "]", c)).ToList(),
             count);
     }
 
@@ -1175,7 +1175,7 @@ public class EngineGameInput : IGameInput
     private List<Card> PickPalaceCards(List<Card> hand, Role role, bool anyCard = false)
     {
         var cards = hand.Where(c => anyCard || c.IsJack || c.Name!.Value.GetRole() == role).ToList();
-        var options = cards.Select(c => ((string)CardLabel(c), c)).ToList();
+        var options = cards.Select(c => (CardLabel(c), c)).ToList();
         return _channel.ChooseMultiple($"Select cards to play as {RoleLabel(role)} (Jacks allowed):", options, 2, cards.Count);
     }
 
@@ -1222,9 +1222,9 @@ public class EngineGameInput : IGameInput
                         .Select(opt => opt switch
                         {
                             ThinkerOption.TakeJack =>
-                                ((string)$"Take a {_fmt.Jack("Jack")} ({game.JackPile.Count} available)", (ThinkerOption?)opt),
+                                ($"Take a {_fmt.Jack("Jack")} ({game.JackPile.Count} available)", (ThinkerOption?)opt),
                             ThinkerOption.DrawFromDeck =>
-                                ((string)"Draw cards", (ThinkerOption?)opt),
+                                ("Draw cards", (ThinkerOption?)opt),
                             _ => throw new InvalidOperationException($"Unknown ThinkerOption: {opt}")
                         })
                         .ToList();
@@ -1402,7 +1402,7 @@ public class EngineGameInput : IGameInput
 
         var chosen = _channel.ChooseOne(
             PowerTag(CardName.Prison) + " Choose a completed building to steal:",
-            targets.Select(t => ((string)(StructLabel(t.s) + " from " + t.p.Name), t)).ToList());
+            targets.Select(t => (StructLabel(t.s) + " from " + t.p.Name, t)).ToList());
 
         var (victimPlayer, structure) = chosen;
         game.PrisonCompletionContexts.Enqueue(new ActionContext { TargetPlayerIndex = victimPlayer.PlayerIndex, TargetStructure = structure });
@@ -1427,7 +1427,7 @@ public class EngineGameInput : IGameInput
 
         var chosen = _channel.ChooseOptional(
             PowerTag(CardName.Stairway) + " Add a matching material to an opponent's completed building?",
-            matchable.Select(c => ((string)(CardLabel(c) + " [" + MatLabel(c.Name!.Value.GetMaterial()) + "]"), c)).ToList(),
+            matchable.Select(c => (CardLabel(c) + " [" + MatLabel(c.Name!.Value.GetMaterial()) + "]", c)).ToList(),
             "Skip / Pass");
         if (chosen == null) return new ActionContext();
 
@@ -1442,7 +1442,7 @@ public class EngineGameInput : IGameInput
 
         var chosenTarget = _channel.ChooseOne(
             PowerTag(CardName.Stairway) + " Choose the building to enhance (makes its power public):",
-            targets.Select(t => ((string)($"{_fmt.Bold(t.player.Name)}'s {StructLabel(t.structure)}"), t)).ToList());
+            targets.Select(t => ($"{_fmt.Bold(t.player.Name)}'s {StructLabel(t.structure)}", t)).ToList());
 
         return new ActionContext { ChosenCard = chosen, TargetPlayerIndex = chosenTarget.player.PlayerIndex, TargetStructure = chosenTarget.structure };
     }
