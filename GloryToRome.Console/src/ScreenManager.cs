@@ -79,9 +79,9 @@ namespace GloryToRome.Console
                 _out.WriteLine("Press Enter to continue, or L to view action log: ");
                 // A blank line, including end of input, ends the handoff; any input other than L
                 // just prompts again.
-                string tapRaw = (_in.ReadLine() ?? "").Trim().ToUpperInvariant();
-                if (tapRaw.Length == 0) break;
-                if (tapRaw == "L")
+                string raw = (_in.ReadLine() ?? "").Trim().ToUpperInvariant();
+                if (raw.Length == 0) break;
+                if (raw == "L")
                     ShowFullLog(log);
             }
         }

@@ -42,7 +42,7 @@ public class CraftsmanAction : IRoleActionHandler
 
         // Guard order matters: the single-action out-of-town case must be tested before the plain
         // out-of-town case, or it would never match.
-        var entryResult = context.BuildMode switch
+        var result = context.BuildMode switch
         {
             BuildMode.LayFoundation when context.IsOutOfTownSite && context.UseOutOfTownSingleAction && game.Powers.AllowSingleActionOutOfTown(player)
                 => BuildingActionHelper.LayOutOfTownFoundation(game, player, context.ChosenCard!, cardSource, singleAction: true, overrideSiteMaterial: context.OverrideSiteMaterial is not null && game.Powers.AllowAnySiteMaterial(player, context.ChosenCard!.Name!.Value) ? context.OverrideSiteMaterial : null),
@@ -61,6 +61,6 @@ public class CraftsmanAction : IRoleActionHandler
         // exhaustion is checked here.
         if (isFountainPlay) DeckDraw.MarkExhaustedIfEmpty(game);
         game.Powers.OnCraftsmanAction(game, player);
-        return entryResult;
+        return result;
     }
 }

@@ -46,14 +46,14 @@ public class ColosseumPower : IBuildingPower
                         // shared queue. An entry already at zero is left unchanged.
                         if (!client.IsJack && client.Name!.Value.GetRole() == Role.Legionary)
                         {
-                            var legionaryQueue = game.CurrentActionQueue;
-                            if (legionaryQueue != null)
+                            var actionQueue = game.CurrentActionQueue;
+                            if (actionQueue != null)
                             {
-                                int idx = legionaryQueue.FindIndex(e => e.PlayerIndex == target.PlayerIndex);
-                                if (idx >= 0 && legionaryQueue[idx].Count > 0)
+                                int idx = actionQueue.FindIndex(e => e.PlayerIndex == target.PlayerIndex);
+                                if (idx >= 0 && actionQueue[idx].Count > 0)
                                 {
-                                    var entry = legionaryQueue[idx];
-                                    legionaryQueue[idx] = (entry.PlayerIndex, entry.Count - 1, entry.BaseAction, entry.InitialAction);
+                                    var entry = actionQueue[idx];
+                                    actionQueue[idx] = (entry.PlayerIndex, entry.Count - 1, entry.BaseAction, entry.InitialAction);
                                 }
                             }
                         }
